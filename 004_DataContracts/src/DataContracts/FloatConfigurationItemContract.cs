@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace IXREMEX.ManagementService.Contracts.DataContracts
+{
+    [DataContract]
+    public class FloatConfigurationItemContract : ConfigurationItemContract
+    {
+        [DataMember]
+        public double Value { get; set; }
+    }
+}

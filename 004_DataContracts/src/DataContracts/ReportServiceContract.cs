@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace IXREMEX.ManagementService.Contracts.DataContracts
+{
+    [DataContract]
+    public class ReportServiceContract
+    {
+        [DataMember]
+        public int ReportServiceId { get; set; }
+    }
+}

@@ -1,0 +1,19 @@
+using Accord.MachineLearning.DecisionTrees;
+using IXREMEX.ManagementService.Core.TreeManagers.Attributes;
+using IXREMEX.ManagementService.DataEntities.Entities;
+using IXREMEX.ManagementService.DataEntities.Repositories;
+
+namespace IXREMEX.ManagementService.Core.TreeManagers.Interpreters.Standard
+{
+    [MetricTypeInterpreter(MetricValueType.Disc)]
+    public class DiscMetricTypeInterpreter : StandardMetricTypeInterpreterBase
+    {
+        public DiscMetricTypeInterpreter(ServiceRepository serviceRepository)
+            : base(serviceRepository)
+        {
+        }
+
+        protected override MetricValueType SupportedValueType => MetricValueType.Disc;
+        protected override DecisionVariableKind DecisionVariableKind => DecisionVariableKind.Continuous;
+    }
+}

@@ -1,0 +1,20 @@
+using AutoMapper;
+using IXREMEX.ManagementService.Contracts.DataContracts;
+using ChangeStateCommand = IXREMEX.ManagementService.DataEntities.Entities.ChangeStateCommand;
+
+namespace IXREMEX.ManagementService.Core.AutoMapper
+{
+    public class ChangeStateCommandProfile : Profile
+    {
+        protected override void Configure()
+        {
+            CreateMap<ChangeStateCommand, ChangeStateCommandDataContract>()
+                .ForMember(dest => dest.OperationType, opts => opts.MapFrom(src => src.OperationType))
+                .IncludeBase<DataEntities.Entities.Command, CommandDataContract>();
+
+            CreateMap<ChangeStateCommandDataContract, ChangeStateCommand>()
+                .ForMember(dest => dest.OperationType, opts => opts.MapFrom(src => src.OperationType))
+                .IncludeBase<ChangeStateCommandDataContract, DataEntities.Entities.Command>();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using AutoMapper;
+using IXREMEX.ManagementService.Contracts.DataContracts;
+using LogLevelType = IXREMEX.ManagementService.DataEntities.Entities.LogLevelType;
+
+namespace IXREMEX.ManagementService.Core.AutoMapper
+{
+    public class LogLevelTypeProfile : Profile
+    {
+        protected override void Configure()
+        {
+            CreateMap<LogLevelType, LogLevelTypeContract>()
+                .ReverseMap();
+        }
+    }
+}

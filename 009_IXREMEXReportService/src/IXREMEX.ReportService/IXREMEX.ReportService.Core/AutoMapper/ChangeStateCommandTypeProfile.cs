@@ -1,0 +1,15 @@
+using AutoMapper;
+
+using IXREMEX.ManagementService.Contracts.DataContracts;
+using IXREMEX.ReportService.DataEntities.Entities;
+
+namespace IXREMEX.ReportService.Core.AutoMapper
+{
+    public class ChangeStateCommandTypeProfile : Profile
+    {
+        protected override void Configure()
+        {
+            CreateMap<ChangeStateCommandOperationType, ServiceStatusOperationTypeDataContract>().ReverseMap();
+        }
+    }
+}

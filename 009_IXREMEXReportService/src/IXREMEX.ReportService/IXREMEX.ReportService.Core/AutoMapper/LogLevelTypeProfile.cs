@@ -1,0 +1,15 @@
+using AutoMapper;
+
+using IXREMEX.ManagementService.Contracts.DataContracts;
+using IXREMEX.ReportService.DataEntities.Entities;
+
+namespace IXREMEX.ReportService.Core.AutoMapper
+{
+    public class LogLevelTypeProfile : Profile
+    {
+        protected override void Configure()
+        {
+            CreateMap<LogLevelType, LogLevelTypeContract>().ReverseMap();
+        }
+    }
+}

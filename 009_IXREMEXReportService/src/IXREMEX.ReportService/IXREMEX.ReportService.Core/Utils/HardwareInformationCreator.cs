@@ -1,0 +1,33 @@
+using System;
+using System.Linq;
+using System.Management;
+
+using IXREMEX.ManagementService.Contracts.DataContracts;
+using IXREMEX.ReportService.BasicMetrics.Core;
+
+namespace IXREMEX.ReportService.Core.Utils
+{
+    public class HardwareInformationCreator
+    {
+        public static HardwareConfigurationContract CreateHwInfo()
+        {
+            long totalMemory = PerformanceInfo.GetTotalMemoryInMiB();
+            int cpus = Environment.ProcessorCount;
+
+            string processorName = (string)new ManagementObjectSearcher("select * from Win32_Processor")
+                .Get()
+                .Cast<ManagementObject>()
+                .First()["Name"];
+            if (!string.IsNullOrWhiteSpace(processorName)) { processorName = processorName.Trim(); }
+
+            return new HardwareConfigurationContract()
+            {
+                CpuCores = cpus,
+                CpuName = processorName,
+                TotalMemory = totalMemory
+            };
+        }
+
+
+    }
+}

@@ -1,0 +1,9 @@
+namespace IXREMEX.ReportService.DataEntities.Entities
+{
+    public enum ChangeStateCommandOperationType
+    {
+        Stop,
+        Start,
+        Restart
+    }
+}

@@ -1,0 +1,6 @@
+namespace IXREMEX.ReportService.DataEntities.Entities
+{
+    public class ConfigurationChangedCommand : Command
+    {
+    }
+}

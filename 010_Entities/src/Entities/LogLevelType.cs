@@ -1,0 +1,10 @@
+namespace IXREMEX.ReportService.DataEntities.Entities
+{
+    public enum LogLevelType
+    {
+        Debug,
+        Info,
+        Warning,
+        Error
+    }
+}

@@ -1,0 +1,7 @@
+namespace IXREMEX.ReportService.DataEntities.Entities
+{
+    public class NumericMetricDataSample : MetricDataSample
+    {
+        public virtual double NumericValue { get; set; }
+    }
+}
