@@ -31,11 +31,13 @@ namespace IXREMEX.ManagementService
         {
             var profiles = ResolveAll<Profile>();
             Mapper.Reset();
-            foreach (var profile in profiles)
+            Mapper.Initialize(cfg =>
             {
-                Mapper.AddProfile(profile);
-            }
-            Mapper.Configuration.Seal();
+                foreach (var profile in profiles)
+                {
+                    cfg.AddProfile(profile);
+                }
+            });
         }
     }
 }

@@ -15,9 +15,9 @@ namespace IXREMEX.ManagementService
 
         public static void AppInitialize()
         {
-            _scheduler = StdSchedulerFactory.GetDefaultScheduler();
+            _scheduler = StdSchedulerFactory.GetDefaultScheduler().Result;
             _scheduler.JobFactory = new CastleJobFactory();
-            _scheduler.Start();
+            _scheduler.Start().Wait();
 
             ScheduleJobs();
         }
@@ -34,7 +34,7 @@ namespace IXREMEX.ManagementService
                     s.WithIntervalInHours(24).OnEveryDay().StartingDailyAt(new TimeOfDay(3, 0, 0));
                 }).Build();
 
-            _scheduler.ScheduleJob(moveMeasuredDataToBlobJob, moveMeasuredDataToBlobJobTrigger);
+            _scheduler.ScheduleJob(moveMeasuredDataToBlobJob, moveMeasuredDataToBlobJobTrigger).Wait();
         }
     }
 }

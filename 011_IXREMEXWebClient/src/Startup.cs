@@ -1,6 +1,5 @@
 using Microsoft.Owin;
 using Owin;
-using IXREMEX.WebClient.Hubs;
 
 [assembly: OwinStartup(typeof(IXREMEX.WebClient.Startup))]
 namespace IXREMEX.WebClient

@@ -35,9 +35,11 @@ namespace IXREMEX.ReportService
     {
       var profiles = ResolveAll<Profile>();
       Mapper.Reset();
-      foreach (var profile in profiles)
-        Mapper.AddProfile(profile);
-      Mapper.Configuration.Seal();
+      Mapper.Initialize(cfg =>
+      {
+        foreach (var profile in profiles)
+          cfg.AddProfile(profile);
+      });
     }
     #endregion
   }

@@ -136,7 +136,7 @@ namespace IXREMEX.ReportService.Core
             {
                 foreach (var metricDataContract in metricData)
                 {
-                    var metricDataSample = AutoMapper.Mapper.Map<MetricDataSample>(metricDataContract);
+                    var metricDataSample = global::AutoMapper.Mapper.Map<MetricDataSample>(metricDataContract);
                     metricDataSample.ServiceInstanceId = registeredServiceInstance.ServiceInstanceId;
                     _serviceRepository.Add(metricDataSample);
                 }
@@ -147,7 +147,7 @@ namespace IXREMEX.ReportService.Core
 
         public void SendMetricData(ServiceInstanceContract serviceInstance, List<MetricDataContract> metricData)
         {
-            var metricDataSamples = AutoMapper.Mapper.Map<IList<MetricDataSample>>(metricData);
+            var metricDataSamples = global::AutoMapper.Mapper.Map<IList<MetricDataSample>>(metricData);
 
             foreach (var metricDataSample in metricDataSamples)
             {
@@ -168,7 +168,7 @@ namespace IXREMEX.ReportService.Core
                     {
                         var samples = _serviceRepository.GetMetricsSamples();
 
-                        var dataToSend = AutoMapper.Mapper.Map<IList<MetricDataContract>>(samples)
+                        var dataToSend = global::AutoMapper.Mapper.Map<IList<MetricDataContract>>(samples)
                             .Select(x => new ServiceInstanceMetricDataContract() { ServiceInstanceId = x.ServiceInstanceId.GetValueOrDefault(0), MetricData = x }).ToList();
 
                         c.SendMetricData(dataToSend);
@@ -215,7 +215,7 @@ namespace IXREMEX.ReportService.Core
                             RegisteredServiceInstance = serviceInstances.Single(x => x.ServiceInstanceId == command.ServiceInstanceId),
                             ServerCommandId = command.CommmandId,
                             Date = command.Date,
-                            OperationType = AutoMapper.Mapper.Map<ChangeStateCommandOperationType>(((ChangeStateCommandDataContract)(command)).OperationType)
+                            OperationType = global::AutoMapper.Mapper.Map<ChangeStateCommandOperationType>(((ChangeStateCommandDataContract)(command)).OperationType)
                         };
                         _serviceRepository.Add(instanceCommand);
 
@@ -267,7 +267,7 @@ namespace IXREMEX.ReportService.Core
                                 if (s.Status == ServiceControllerStatus.Running)
                                 {
                                     ServiceControllerUtils.RestartAsync(windowsServiceInstance.ServiceName);
-                                    serviceInstanceNewState.Add(windowsServiceInstance.ServiceInstanceId, ServiceStatusTypeDataContract.RESTARTING);
+                                    serviceInstanceNewState.Add(windowsServiceInstance.ServiceInstanceId, ServiceStatusTypeDataContract.Restarting);
                                 }
                                 break;
                             case ChangeStateCommandOperationType.Start:
@@ -275,7 +275,7 @@ namespace IXREMEX.ReportService.Core
                                 if (s.Status == ServiceControllerStatus.Stopped)
                                 {
                                     s.Start();
-                                    serviceInstanceNewState.Add(windowsServiceInstance.ServiceInstanceId, ServiceStatusTypeDataContract.STARTING);
+                                    serviceInstanceNewState.Add(windowsServiceInstance.ServiceInstanceId, ServiceStatusTypeDataContract.Starting);
                                 }
                                 break;
                             case ChangeStateCommandOperationType.Stop:
@@ -283,7 +283,7 @@ namespace IXREMEX.ReportService.Core
                                 if (s.Status == ServiceControllerStatus.Running)
                                 {
                                     s.Stop();
-                                    serviceInstanceNewState.Add(windowsServiceInstance.ServiceInstanceId, ServiceStatusTypeDataContract.STOPPING);
+                                    serviceInstanceNewState.Add(windowsServiceInstance.ServiceInstanceId, ServiceStatusTypeDataContract.Stopping);
                                 }
                                 break;
                         }
@@ -318,25 +318,25 @@ namespace IXREMEX.ReportService.Core
                             switch (s.Status)
                             {
                                 case ServiceControllerStatus.Running:
-                                    status = ServiceStatusTypeDataContract.RUNNING;
+                                    status = ServiceStatusTypeDataContract.Running;
                                     break;
                                 case ServiceControllerStatus.Stopped:
-                                    status = ServiceStatusTypeDataContract.STOPPED;
+                                    status = ServiceStatusTypeDataContract.Stopped;
                                     break;
                                 case ServiceControllerStatus.StartPending:
-                                    status = ServiceStatusTypeDataContract.STARTING;
+                                    status = ServiceStatusTypeDataContract.Starting;
                                     break;
                                 case ServiceControllerStatus.StopPending:
-                                    status = ServiceStatusTypeDataContract.STOPPING;
+                                    status = ServiceStatusTypeDataContract.Stopping;
                                     break;
                                 default:
-                                    status = ServiceStatusTypeDataContract.ERROR_RUNNING;
+                                    status = ServiceStatusTypeDataContract.NotAvailable;
                                     break;
                             }
                         }
                         catch (Exception)
                         {
-                            status = ServiceStatusTypeDataContract.ERROR_RUNNING;
+                            status = ServiceStatusTypeDataContract.NotAvailable;
                         }
                         serviceInstanceStatusContracts.Add(new ServiceInstanceStatusContract()
                         {
@@ -383,7 +383,7 @@ namespace IXREMEX.ReportService.Core
                 return ServiceInstanceTypeContract.WindowsService;
             }
 
-            return ServiceInstanceTypeContract.SimpleService;
+            return ServiceInstanceTypeContract.Unknown;
         }
 
         public bool IsInstanceAssociated(int serviceInstanceId)
@@ -414,7 +414,7 @@ namespace IXREMEX.ReportService.Core
                         Date = command.Date,
                         ServiceInstanceId = command.RegisteredServiceInstance.ServiceInstanceId,
                         CommmandId = command.ServerCommandId,
-                        OperationType = AutoMapper.Mapper.Map<ServiceStatusOperationTypeDataContract>(((ChangeStateCommand)command).OperationType)
+                        OperationType = global::AutoMapper.Mapper.Map<ServiceStatusOperationTypeDataContract>(((ChangeStateCommand)command).OperationType)
                     });
                 }
                 else if(command is ConfigurationChangedCommand)

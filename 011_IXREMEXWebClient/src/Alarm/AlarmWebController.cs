@@ -30,7 +30,7 @@ namespace IXREMEX.WebClient.Controllers.Alarm
         {
             var serviceInstance = ManagementServiceClient.GetServiceInstance(id);
             var service = ManagementServiceClient.GetService(serviceInstance.ServiceId);
-            var decisionTree = ManagementServiceClient.GetTree(serviceInstance.ServiceId);
+            var decisionTree = ManagementServiceClient.GetTree(id);
 
 
             TreeModel model = new TreeModel
@@ -51,7 +51,7 @@ namespace IXREMEX.WebClient.Controllers.Alarm
         {
             var serviceInstance = ManagementServiceClient.GetServiceInstance(id);
             var service = ManagementServiceClient.GetService(serviceInstance.ServiceId);
-            var notifications = ManagementServiceClient.GetLatestNotifications(serviceInstance.ServiceId);
+            var notifications = ManagementServiceClient.GetLatestNotifications(id);
             NotificationsModel model = new NotificationsModel
             {
                 ServiceInstance = serviceInstance,
@@ -65,7 +65,7 @@ namespace IXREMEX.WebClient.Controllers.Alarm
         {
             var serviceInstance = ManagementServiceClient.GetServiceInstance(id);
             var service = ManagementServiceClient.GetService(serviceInstance.ServiceId);
-            var notifications = ManagementServiceClient.GetLatestNotifications(serviceInstance.ServiceId);
+            var notifications = ManagementServiceClient.GetLatestNotifications(id);
 
 
             AlarmServiceInstanceModel model = new AlarmServiceInstanceModel

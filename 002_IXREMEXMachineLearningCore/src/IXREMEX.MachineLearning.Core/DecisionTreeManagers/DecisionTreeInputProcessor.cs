@@ -58,7 +58,7 @@ namespace IXREMEX.MachineLearning.Core.DecisionTreeManagers
 				}
 				if (!sample.ResultClass.HasValue)
 				{
-					sample.ResultClass = MetricDataSampleResultClass.NoIssue;
+					sample.ResultClass = MetricDataSampleResultClass.Ok;
 				}
 				_serviceRepository.SaveOrUpdate(sample);
 			}

@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Quartz;
 using IXREMEX.ManagementService.Core.DataManagers;
 
@@ -13,9 +14,10 @@ namespace IXREMEX.ManagementService.Core.Jobs
             _backupMetricsDataManager = backupMetricsDataManager;
         }
 
-        public void Execute(IJobExecutionContext context)
+        public Task Execute(IJobExecutionContext context)
         {
             _backupMetricsDataManager.MoveOldMetricsDataToBlob();
+            return Task.CompletedTask;
         }
     }
 }

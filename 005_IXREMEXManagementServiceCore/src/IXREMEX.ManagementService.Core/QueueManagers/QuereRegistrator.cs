@@ -31,7 +31,7 @@ namespace IXREMEX.ManagementService.Core.QueueManagers
             return new QueueProducer(producer);
         }
 
-        public IMessageConsumer CreateConsumer(string queueName, string topicName)
+        public IMessageConsumer CreateConsumer(string queueName, string topicName = null)
         {
             var session = _connection.CreateSession();
 

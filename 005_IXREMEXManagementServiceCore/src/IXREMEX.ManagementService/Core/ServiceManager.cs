@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AutoMapper;
-using IXREMEX.ManagementService.Contracts.Contracts;
 using IXREMEX.ManagementService.Contracts.DataContracts;
 using IXREMEX.ManagementService.Contracts.DataContracts.Alarms;
 using IXREMEX.ManagementService.Core.DataManagers;
@@ -60,7 +59,7 @@ namespace IXREMEX.ManagementService.Core
                                {
                                    Service = service,
                                    ReportService = reportService,
-                                   Status = ServiceStatusType.Started
+                                   Status = ServiceStatusType.Running
                                };
 
             _serviceRepository.SaveOrUpdate(instance);
@@ -198,14 +197,14 @@ namespace IXREMEX.ManagementService.Core
             {
                 switch (item.DataMode)
                 {
-                    case MetricDataFilterItemDataModeContract.Ungrouped:
+                    case MetricDataFilterItemDataModeContract.All:
 
                         result.Add(new GroupedMetricDataSamplesContract()
                                        {
                                            MetricDataFilterItem = item,
                                            MetricDataContracts = _serviceRepository.GetAllMetricSamples(Mapper.Map<MetricValueType>(item.MetricDataType),
                                                                                                         item.Id,
-                                                                                                        item.SourceMode == MetricDataFilterItemSourceModeContract.Custom,
+                                                                                                        item.SourceMode == MetricDataFilterItemSourceModeContract.ServiceInstance,
                                                                                                         item.CustomMetricUniqueIndentifier,
                                                                                                         metricDataFilter.DateFrom,
                                                                                                         metricDataFilter.DateTo,
@@ -223,7 +222,7 @@ namespace IXREMEX.ManagementService.Core
                                            MetricDataFilterItem = item,
                                            MetricDataContracts = _serviceRepository.GetAggregatedAverageNumericMetricValues(Mapper.Map<MetricValueType>(item.MetricDataType),
                                                                                                                             item.Id,
-                                                                                                                            item.SourceMode == MetricDataFilterItemSourceModeContract.Custom,
+                                                                                                                            item.SourceMode == MetricDataFilterItemSourceModeContract.ServiceInstance,
                                                                                                                             item.CustomMetricUniqueIndentifier,
                                                                                                                             metricDataFilter.DateFrom,
                                                                                                                             metricDataFilter.DateTo,
@@ -634,17 +633,17 @@ namespace IXREMEX.ManagementService.Core
 
         private void ChangeServiceInstanceStatus(ServiceInstance serviceInstance, ServiceStatusOperationTypeDataContract operation)
         {
-            if (operation == ServiceStatusOperationTypeDataContract.Pause && serviceInstance.Status != ServiceStatusType.Running)
+            if (operation == ServiceStatusOperationTypeDataContract.Restart && serviceInstance.Status != ServiceStatusType.Running)
             {
                 return;
             }
 
-            if (operation == ServiceStatusOperationTypeDataContract.Resume && serviceInstance.Status != ServiceStatusType.Paused)
+            if (operation == ServiceStatusOperationTypeDataContract.Start && serviceInstance.Status != ServiceStatusType.Stopped)
             {
                 return;
             }
 
-            if (operation == ServiceStatusOperationTypeDataContract.Stop && serviceInstance.Status != ServiceStatusType.Paused)
+            if (operation == ServiceStatusOperationTypeDataContract.Stop && serviceInstance.Status != ServiceStatusType.Running)
             {
                 return;
             }
@@ -672,12 +671,12 @@ namespace IXREMEX.ManagementService.Core
             {
                 case ServiceStatusOperationTypeDataContract.Stop:
                     return ServiceStatusType.Stopped;
-                case ServiceStatusOperationTypeDataContract.Resume:
-                    return ServiceStatusType.Resuming;
-                case ServiceStatusOperationTypeDataContract.Pause:
-                    return ServiceStatusType.Pausing;
+                case ServiceStatusOperationTypeDataContract.Start:
+                    return ServiceStatusType.Starting;
+                case ServiceStatusOperationTypeDataContract.Restart:
+                    return ServiceStatusType.Restarting;
                 default:
-                    return ServiceStatusType.Started;
+                    return ServiceStatusType.Running;
             }
         }
     }

@@ -45,8 +45,8 @@ namespace IXREMEX.ReportService.Core
             _commandsRefreshInterval = commandsRefreshInterval;
             _measureMetricsInterval = measureMetricsInterval;
             _statusRefreshInterval = statusRefreshInterval;
-            _scheduler = StdSchedulerFactory.GetDefaultScheduler();
-            _scheduler.Start();
+            _scheduler = StdSchedulerFactory.GetDefaultScheduler().Result;
+            _scheduler.Start().Wait();
         }
 
         #endregion
@@ -55,11 +55,11 @@ namespace IXREMEX.ReportService.Core
 
         public void Dispose()
         {
-            if (_scheduler.CheckExists(new JobKey(MetricJobKey)))
+            if (_scheduler.CheckExists(new JobKey(MetricJobKey)).Result)
             {
-                _scheduler.DeleteJob(new JobKey(MetricJobKey));
+                _scheduler.DeleteJob(new JobKey(MetricJobKey)).Wait();
             }
-            _scheduler.Shutdown(waitForJobsToComplete: true);
+            _scheduler.Shutdown(waitForJobsToComplete: true).Wait();
         }
 
         #endregion
@@ -81,7 +81,7 @@ namespace IXREMEX.ReportService.Core
                                                            .RepeatForever()
                                                            .WithMisfireHandlingInstructionNextWithRemainingCount())
                               .Build();
-            _scheduler.ScheduleJob(metricsJob, metricsTrigger);
+            _scheduler.ScheduleJob(metricsJob, metricsTrigger).Wait();
 
             IJobDetail commandsJob = JobBuilder.Create<CommandsJob>().WithIdentity(CommandsJobKey).Build();
             ITrigger commandsTrigger =
@@ -91,7 +91,7 @@ namespace IXREMEX.ReportService.Core
                                                            .RepeatForever()
                                                            .WithMisfireHandlingInstructionNextWithRemainingCount())
                               .Build();
-            _scheduler.ScheduleJob(commandsJob, commandsTrigger);
+            _scheduler.ScheduleJob(commandsJob, commandsTrigger).Wait();
 
             IJobDetail statusJob = JobBuilder.Create<StatusJob>().WithIdentity(StatusJobKey).Build();
             ITrigger statusTrigger = TriggerBuilder.Create()
@@ -100,7 +100,7 @@ namespace IXREMEX.ReportService.Core
                                                                                 .RepeatForever()
                                                                                 .WithMisfireHandlingInstructionNextWithRemainingCount())
                                                    .Build();
-            _scheduler.ScheduleJob(statusJob, statusTrigger);
+            _scheduler.ScheduleJob(statusJob, statusTrigger).Wait();
         }
 
         public void ScheduleMonitorResponseTimeJob(int serviceInstanceId)
@@ -108,7 +108,7 @@ namespace IXREMEX.ReportService.Core
             IJobDetail job = JobBuilder.Create<MonitorResponseTimeJob>().Build();
             job.JobDataMap.Put(MonitorResponseTimeJob.ServiceInstanceIdKey, serviceInstanceId);
             ITrigger trigger = TriggerBuilder.Create().StartNow().Build();
-            _scheduler.ScheduleJob(job, trigger);
+            _scheduler.ScheduleJob(job, trigger).Wait();
         }
 
         #endregion

@@ -29,8 +29,8 @@ namespace IXREMEX.WebClient.Controllers
 						MetricDataType = (MetricDataTypeContract)Enum.Parse(typeof(MetricDataTypeContract), metricType),
 						CustomMetricUniqueIndentifier = customMetricUniqueIndentifier,
 						Id = serviceInstanceId,
-						DataMode = MetricDataFilterItemDataModeContract.SingleSample,
-						SourceMode = MetricDataFilterItemSourceModeContract.Metric
+						DataMode = MetricDataFilterItemDataModeContract.All,
+						SourceMode = MetricDataFilterItemSourceModeContract.ServiceInstance
 					}
 				}
 			};
@@ -62,8 +62,8 @@ namespace IXREMEX.WebClient.Controllers
 					{
 						MetricDataType = (MetricDataTypeContract)Enum.Parse(typeof(MetricDataTypeContract), metricType),
 						Id = serviceInstanceId,
-						DataMode = MetricDataFilterItemDataModeContract.SingleSample,
-						SourceMode = MetricDataFilterItemSourceModeContract.Metric
+						DataMode = MetricDataFilterItemDataModeContract.All,
+						SourceMode = MetricDataFilterItemSourceModeContract.ServiceInstance
 					}
 				}
 			};
@@ -92,8 +92,8 @@ namespace IXREMEX.WebClient.Controllers
 					{
 						MetricDataType = MetricDataTypeContract.Log,
 						Id = serviceInstanceId,
-						DataMode = MetricDataFilterItemDataModeContract.SingleSample,
-						SourceMode = MetricDataFilterItemSourceModeContract.Metric
+						DataMode = MetricDataFilterItemDataModeContract.All,
+						SourceMode = MetricDataFilterItemSourceModeContract.ServiceInstance
 					}
 				}
 			};

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Web.Mvc;
 using IXREMEX.ManagementService.Contracts.DataContracts;
-using IXREMEX.ManagementService.Contracts.DataContracts.DataFilters;
 using IXREMEX.WebClient.Communication;
 using IXREMEX.WebClient.Extensions;
 using IXREMEX.WebClient.Helpers;
@@ -62,8 +61,8 @@ namespace IXREMEX.WebClient.Controllers
                         MetricDataType = (MetricDataTypeContract)Enum.Parse(typeof(MetricDataTypeContract), metricType),
                         CustomMetricUniqueIndentifier = customMetricUniqueIndentifier,
                         Id = serviceId,
-                        DataMode = MetricDataFilterItemDataModeContract.Summary,
-                        SourceMode = MetricDataFilterItemSourceModeContract.AggregateOnly
+                        DataMode = MetricDataFilterItemDataModeContract.Average,
+                        SourceMode = MetricDataFilterItemSourceModeContract.Service
                     }
                 }
             };
@@ -96,8 +95,8 @@ namespace IXREMEX.WebClient.Controllers
                     {
                         MetricDataType = (MetricDataTypeContract)Enum.Parse(typeof(MetricDataTypeContract), metricType),
                         Id = serviceId,
-                        DataMode = MetricDataFilterItemDataModeContract.Details,
-                        SourceMode = MetricDataFilterItemSourceModeContract.AggregateOnly
+                        DataMode = MetricDataFilterItemDataModeContract.All,
+                        SourceMode = MetricDataFilterItemSourceModeContract.Service
                     }
                 }
             };
@@ -125,10 +124,10 @@ namespace IXREMEX.WebClient.Controllers
                 {
                     new MetricDataFilterItemContract()
                     {
-                        MetricDataType = MetricDataTypeContract.LogAll, 
+                        MetricDataType = MetricDataTypeContract.Log, 
                         Id = serviceId,
-                        DataMode = MetricDataFilterItemDataModeContract.Details,
-                        SourceMode = MetricDataFilterItemSourceModeContract.AggregateOnly
+                        DataMode = MetricDataFilterItemDataModeContract.All,
+                        SourceMode = MetricDataFilterItemSourceModeContract.Service
                     }
                 }
             };
@@ -164,7 +163,7 @@ namespace IXREMEX.WebClient.Controllers
                 }
             }
 
-            var hasStartedServices = statuses.Any(x => x.Key == ServiceStatusTypeDataContract.Started);
+            var hasStartedServices = statuses.Any(x => x.Key == ServiceStatusTypeDataContract.Running);
             var hasStoppedServices = statuses.Any(x => x.Key == ServiceStatusTypeDataContract.Stopped);
             var hasRunningServices = statuses.Any(x => x.Key == ServiceStatusTypeDataContract.Stopped);
 

@@ -6,7 +6,7 @@ namespace IXREMEX.ManagementService.Core.AutoMapper
 {
     public class ChangeStateCommandProfile : Profile
     {
-        protected override void Configure()
+        public ChangeStateCommandProfile()
         {
             CreateMap<ChangeStateCommand, ChangeStateCommandDataContract>()
                 .ForMember(dest => dest.OperationType, opts => opts.MapFrom(src => src.OperationType))
@@ -14,7 +14,7 @@ namespace IXREMEX.ManagementService.Core.AutoMapper
 
             CreateMap<ChangeStateCommandDataContract, ChangeStateCommand>()
                 .ForMember(dest => dest.OperationType, opts => opts.MapFrom(src => src.OperationType))
-                .IncludeBase<ChangeStateCommandDataContract, DataEntities.Entities.Command>();
+                .IncludeBase<CommandDataContract, DataEntities.Entities.Command>();
         }
     }
 }

@@ -6,7 +6,7 @@ namespace IXREMEX.ManagementService.Core.AutoMapper
 {
     public class CommandProfile : Profile
     {
-        protected override void Configure()
+        public CommandProfile()
         {
             CreateMap<Command, CommandDataContract>()
                 .ForMember(dest => dest.CommmandId, opts => opts.MapFrom(src => src.Id))

@@ -6,7 +6,7 @@ namespace IXREMEX.ManagementService.Core.AutoMapper
 {
     public class ConfigurationChangedCommandProfile : Profile
     {
-        protected override void Configure()
+        public ConfigurationChangedCommandProfile()
         {
             CreateMap<ConfigurationChangedCommand, ConfigurationChangedCommandDataContract>()
                 .IncludeBase<DataEntities.Entities.Command, CommandDataContract>();

@@ -9,7 +9,7 @@ namespace IXREMEX.ManagementService.Core.AutoMapper
 {
     public class ConfigurationItemProfile : Profile
     {
-        protected override void Configure()
+        public ConfigurationItemProfile()
         {
             CreateMap<DataEntities.Entities.ConfigurationItem, ConfigurationItemContract>()
                 .ForMember(dest => dest.ModifiedDate, opts => opts.MapFrom(src => src.ModifiedDate))
@@ -24,7 +24,7 @@ namespace IXREMEX.ManagementService.Core.AutoMapper
 
     public class TextConfigurationItemProfile : Profile
     {
-        protected override void Configure()
+        public TextConfigurationItemProfile()
         {
             CreateMap<TextConfigurationItem, TextConfigurationItemContract>()
                 .ForMember(dest => dest.Value, opts => opts.MapFrom(src => src.TextValue))
@@ -38,7 +38,7 @@ namespace IXREMEX.ManagementService.Core.AutoMapper
 
     public class IntegerConfigurationItemProfile : Profile
     {
-        protected override void Configure()
+        public IntegerConfigurationItemProfile()
         {
             CreateMap<DataEntities.Entities.IntegerConfigurationItem, IntegerConfigurationItemContract>()
                 .ForMember(dest => dest.Value, opts => opts.MapFrom(src => src.IntValue))
@@ -52,7 +52,7 @@ namespace IXREMEX.ManagementService.Core.AutoMapper
 
     public class FloatConfigurationItemProfile : Profile
     {
-        protected override void Configure()
+        public FloatConfigurationItemProfile()
         {
             CreateMap<FloatConfigurationItem, FloatConfigurationItemContract>()
                 .ForMember(dest => dest.Value, opts => opts.MapFrom(src => src.FloatValue))
@@ -66,7 +66,7 @@ namespace IXREMEX.ManagementService.Core.AutoMapper
 
     public class DateConfigurationItemProfile : Profile
     {
-        protected override void Configure()
+        public DateConfigurationItemProfile()
         {
             CreateMap<DataEntities.Entities.DateConfigurationItem, DateConfigurationItemContract>()
                 .ForMember(dest => dest.Value, opts => opts.MapFrom(src => src.DateValue))

@@ -6,7 +6,7 @@ namespace IXREMEX.ManagementService.Core.AutoMapper
 {
     public class HardwareConfigurationProfile : Profile
     {
-        protected override void Configure()
+        public HardwareConfigurationProfile()
         {
             CreateMap<DataEntities.Entities.HardwareConfiguration, HardwareConfigurationContract>()
                 .ForMember(dest => dest.ReportServiceId, opts => opts.MapFrom(src => src.ReportServiceId))

@@ -6,7 +6,7 @@ namespace IXREMEX.ManagementService.Core.AutoMapper
 {
     public class LogLevelTypeBackupProfile : Profile
     {
-        protected override void Configure()
+        public LogLevelTypeBackupProfile()
         {
             CreateMap<LogLevelType, LogLevelTypeBackupContract>()
                 .ReverseMap();

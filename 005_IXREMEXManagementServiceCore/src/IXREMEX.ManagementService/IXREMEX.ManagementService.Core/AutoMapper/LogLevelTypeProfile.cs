@@ -6,7 +6,7 @@ namespace IXREMEX.ManagementService.Core.AutoMapper
 {
     public class LogLevelTypeProfile : Profile
     {
-        protected override void Configure()
+        public LogLevelTypeProfile()
         {
             CreateMap<LogLevelType, LogLevelTypeContract>()
                 .ReverseMap();

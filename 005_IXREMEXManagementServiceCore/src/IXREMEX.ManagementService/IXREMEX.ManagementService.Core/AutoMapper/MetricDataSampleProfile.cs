@@ -6,7 +6,7 @@ namespace IXREMEX.ManagementService.Core.AutoMapper
 {
     public class MetricDataSampleBackupProfile : Profile
     {
-        protected override void Configure()
+        public MetricDataSampleBackupProfile()
         {
             CreateMap<MetricDataSample, MetricDataSampleBackupContract>()
                 .ForMember(dest => dest.Date, opts => opts.MapFrom(src => src.Date))

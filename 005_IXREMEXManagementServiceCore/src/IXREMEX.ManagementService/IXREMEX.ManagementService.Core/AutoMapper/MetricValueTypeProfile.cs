@@ -6,7 +6,7 @@ namespace IXREMEX.ManagementService.Core.AutoMapper
 {
     public class MetricValueTypeProfile : Profile
     {
-        protected override void Configure()
+        public MetricValueTypeProfile()
         {
             CreateMap<MetricValueType, MetricDataTypeContract>()
                 .ReverseMap();

@@ -36,7 +36,7 @@ namespace IXREMEX.ManagementService.Core.BlobStorage
 
         private string GetFilePath(string key)
         {
-            return string.Format("{0}\\{1}.blob", _locationPath, key);
+            return Path.Combine(_locationPath, key + ".blob");
         }
     }
 }

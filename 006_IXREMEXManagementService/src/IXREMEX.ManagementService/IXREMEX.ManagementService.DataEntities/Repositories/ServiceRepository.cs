@@ -348,7 +348,7 @@ namespace IXREMEX.ManagementService.DataEntities.Repositories
                             Projections.Alias(
                                 Projections.GroupProperty(
                                     Projections.SqlFunction(
-                                        new SQLFunctionTemplate(NHibernateUtil.Int64, "DATEDIFF(ss,{d '1970-01-01'}, Date)"),
+                                        new SQLFunctionTemplate(NHibernateUtil.Int64, "TIMESTAMPDIFF(SECOND,{d '1970-01-01'}, ?1)"),
                                         NHibernateUtil.DateTime,
                                         Projections.Property(() => metricSample.Date)
                                     )),
@@ -416,7 +416,7 @@ namespace IXREMEX.ManagementService.DataEntities.Repositories
                         ServiceInstance = serviceInstance,
                         Tree = null,
                         ComputedMetrics = computedMetrics,
-                        Algorithm = CreateTreeAlgorithm.C45Learning,
+                        Algorithm = CreateTreeAlgorithm.C45,
                         OnlyNewIntervals = false
                     };
 
@@ -513,7 +513,7 @@ namespace IXREMEX.ManagementService.DataEntities.Repositories
         }
 
         [Transaction(TransactionMode.Requires)]
-        public virtual IList<MetricDataSample> GetAllMetricSamples(MetricValueType metricValueType, int id, bool serviceInstanceMode, string customMetricUniqueIdentifier, DateTime? dateFrom, DateTime? dateTo, int? count, bool last)
+        public virtual IList<MetricDataSample> GetAllMetricSamples(MetricValueType metricValueType, int id, bool serviceInstanceMode, string customMetricUniqueIdentifier, DateTime? dateFrom, DateTime? dateTo, int? count = null, bool last = false)
         {
             using (var session = GetSession())
             {
@@ -611,15 +611,15 @@ namespace IXREMEX.ManagementService.DataEntities.Repositories
                         Projections.Alias(
                             Projections.GroupProperty(
                                 Projections.SqlFunction(
-                                    new SQLFunctionTemplate(NHibernateUtil.Int64, "DATEDIFF(SECOND,{d '1970-01-01'}, Date)"),
+                                    new SQLFunctionTemplate(NHibernateUtil.Int64, "TIMESTAMPDIFF(SECOND,{d '1970-01-01'}, ?1)"),
                                     NHibernateUtil.DateTime,
                                     Projections.Property(() => metricSample.Date)
                                 )),
                             "Date"))
                         .Select(Projections.Alias(Projections.Avg(() => metricSample.NumericValue), "Value")));
                 
-                if (dateFrom != null) metricSamplesQuery = metricSamplesQuery.Where(x => x.Date >= dateFrom.Value);
-                if (dateTo != null) metricSamplesQuery = metricSamplesQuery.Where(x => x.Date <= dateTo.Value);
+                if (dateFrom != null) metricSamplesQuery = metricSamplesQuery.Where(() => metricSample.Date >= dateFrom.Value);
+                if (dateTo != null) metricSamplesQuery = metricSamplesQuery.Where(() => metricSample.Date <= dateTo.Value);
 
                 IList<object[]> metricSamples;
                 

@@ -7,7 +7,7 @@ namespace IXREMEX.ReportService.Core.AutoMapper
 {
     public class ChangeStateCommandTypeProfile : Profile
     {
-        protected override void Configure()
+        public ChangeStateCommandTypeProfile()
         {
             CreateMap<ChangeStateCommandOperationType, ServiceStatusOperationTypeDataContract>().ReverseMap();
         }

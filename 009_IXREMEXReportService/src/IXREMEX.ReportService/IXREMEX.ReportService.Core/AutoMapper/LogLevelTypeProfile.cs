@@ -7,7 +7,7 @@ namespace IXREMEX.ReportService.Core.AutoMapper
 {
     public class LogLevelTypeProfile : Profile
     {
-        protected override void Configure()
+        public LogLevelTypeProfile()
         {
             CreateMap<LogLevelType, LogLevelTypeContract>().ReverseMap();
         }

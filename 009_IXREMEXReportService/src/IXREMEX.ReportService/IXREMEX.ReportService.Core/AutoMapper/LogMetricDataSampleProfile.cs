@@ -7,7 +7,7 @@ namespace IXREMEX.ReportService.Core.AutoMapper
 {
     public class LogMetricDataSampleProfile : Profile
     {
-        protected override void Configure()
+        public LogMetricDataSampleProfile()
         {
             CreateMap<LogMetricDataSample, LogMetricDataContract>()
                 .ForMember(dest => dest.Message, opts => opts.MapFrom(src => src.Message))

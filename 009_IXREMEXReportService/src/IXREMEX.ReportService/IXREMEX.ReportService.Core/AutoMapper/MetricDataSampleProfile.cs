@@ -7,7 +7,7 @@ namespace IXREMEX.ReportService.Core.AutoMapper
 {
     public class MetricDataSampleProfile : Profile
     {
-        protected override void Configure()
+        public MetricDataSampleProfile()
         {
             CreateMap<MetricDataSample, MetricDataContract>()
                 .ForMember(dest => dest.Date, opts => opts.MapFrom(src => src.Date))

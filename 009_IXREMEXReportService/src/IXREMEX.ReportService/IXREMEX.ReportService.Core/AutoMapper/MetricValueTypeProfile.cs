@@ -7,7 +7,7 @@ namespace IXREMEX.ReportService.Core.AutoMapper
 {
     public class MetricValueTypeProfile : Profile
     {
-        protected override void Configure()
+        public MetricValueTypeProfile()
         {
             CreateMap<MetricValueType, MetricDataTypeContract>();
             CreateMap<MetricDataTypeContract, MetricValueType>();

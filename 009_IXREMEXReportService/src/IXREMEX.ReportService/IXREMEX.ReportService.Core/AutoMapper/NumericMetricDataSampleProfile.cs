@@ -7,7 +7,7 @@ namespace IXREMEX.ReportService.Core.AutoMapper
 {
     public class NumericMetricDataSampleProfile : Profile
     {
-        protected override void Configure()
+        public NumericMetricDataSampleProfile()
         {
             CreateMap<NumericMetricDataSample, NumericMetricDataContract>()
                 .ForMember(dest => dest.Value, opts => opts.MapFrom(src => src.NumericValue))

@@ -1,5 +1,6 @@
 using System;
 
+using System.Threading.Tasks;
 using Quartz;
 
 namespace IXREMEX.ReportService.Core.Jobs
@@ -30,7 +31,7 @@ namespace IXREMEX.ReportService.Core.Jobs
 
         #region Implementations of IJob
 
-        public async void Execute(IJobExecutionContext context)
+        public async Task Execute(IJobExecutionContext context)
         {
             int serviceInstanceId = (int)context.MergedJobDataMap[ServiceInstanceIdKey];
             await _serviceManager.ProcessMonitorResponseTime(serviceInstanceId);

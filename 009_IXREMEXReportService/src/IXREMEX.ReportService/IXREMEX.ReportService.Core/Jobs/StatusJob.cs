@@ -1,5 +1,6 @@
 using System;
 
+using System.Threading.Tasks;
 using Quartz;
 
 using IXREMEX.ReportService.Core;
@@ -27,7 +28,7 @@ namespace IXREMEX.ReportService.Core.Jobs
 
         #region Implementations of IJob
 
-        public void Execute(IJobExecutionContext context)
+        public async Task Execute(IJobExecutionContext context)
         {
             if (IsMissedFire(context, offsetMilliseconds: 1000)) { return; }
 
@@ -40,11 +41,10 @@ namespace IXREMEX.ReportService.Core.Jobs
 
         private static bool IsMissedFire(IJobExecutionContext context, int offsetMilliseconds)
         {
-            if (!context.ScheduledFireTimeUtc.HasValue
-                || !context.FireTimeUtc.HasValue) { return false; }
+            if (!context.ScheduledFireTimeUtc.HasValue) { return false; }
 
             DateTimeOffset scheduled = context.ScheduledFireTimeUtc.Value;
-            DateTimeOffset fired = context.FireTimeUtc.Value;
+            DateTimeOffset fired = context.FireTimeUtc;
 
             return fired.Subtract(scheduled).TotalMilliseconds > offsetMilliseconds;
         }

@@ -5,7 +5,7 @@ using IXREMEX.ManagementService.DataEntities.Repositories;
 
 namespace IXREMEX.ManagementService.Core.TreeManagers.Interpreters.Standard
 {
-    [MetricTypeInterpreter(MetricValueType.Disc)]
+    [MetricTypeInterpreter(MetricValueType.DiskReadWrite)]
     public class DiscMetricTypeInterpreter : StandardMetricTypeInterpreterBase
     {
         public DiscMetricTypeInterpreter(ServiceRepository serviceRepository)
@@ -13,7 +13,7 @@ namespace IXREMEX.ManagementService.Core.TreeManagers.Interpreters.Standard
         {
         }
 
-        protected override MetricValueType SupportedValueType => MetricValueType.Disc;
+        protected override MetricValueType SupportedValueType => MetricValueType.DiskReadWrite;
         protected override DecisionVariableKind DecisionVariableKind => DecisionVariableKind.Continuous;
     }
 }

@@ -76,7 +76,7 @@ namespace IXREMEX.ManagementService.Core.TreeManagers.Interpreters.Standard
         protected override DecisionVariableKind DecisionVariableKind => DecisionVariableKind.Continuous;
     }
 
-    [MetricTypeInterpreter(MetricValueType.CpuUtilization)]
+    [MetricTypeInterpreter(MetricValueType.Cpu)]
     public class CpuMetricTypeInterpreter : StandardMetricTypeInterpreterBase
     {
         public CpuMetricTypeInterpreter(ServiceRepository serviceRepository)
@@ -84,7 +84,7 @@ namespace IXREMEX.ManagementService.Core.TreeManagers.Interpreters.Standard
         {
         }
 
-        protected override MetricValueType SupportedValueType => MetricValueType.CpuUtilization;
+        protected override MetricValueType SupportedValueType => MetricValueType.Cpu;
         protected override DecisionVariableKind DecisionVariableKind => DecisionVariableKind.Continuous;
     }
 }

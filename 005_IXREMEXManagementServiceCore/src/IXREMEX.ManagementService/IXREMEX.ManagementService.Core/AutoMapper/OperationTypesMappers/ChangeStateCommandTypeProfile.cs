@@ -6,7 +6,7 @@ namespace IXREMEX.ManagementService.Core.AutoMapper
 {
     public class ChangeStateCommandTypeProfile: Profile
     {
-        protected override void Configure()
+        public ChangeStateCommandTypeProfile()
         {
             CreateMap<ChangeStateCommandType, ServiceStatusOperationTypeDataContract>()
                 .ReverseMap();

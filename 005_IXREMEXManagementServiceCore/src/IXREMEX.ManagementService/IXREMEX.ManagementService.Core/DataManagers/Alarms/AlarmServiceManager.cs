@@ -337,7 +337,7 @@ namespace IXREMEX.ManagementService.Core.DataManagers.Alarms
 
             var entity = new DecisionNodeEntity
             {
-                Comparison = node.Comparison,
+                Comparison = (ComparisonKindEntity)node.Comparison,
                 ComparisonName = node.Comparison.ToString(),
                 Output = node.Output,
                 OutputName = node.Output == null ? null : codebook.Translate("ResultClass", (int)node.Output),
@@ -393,7 +393,7 @@ namespace IXREMEX.ManagementService.Core.DataManagers.Alarms
                 ServiceInstance = serviceInstance,
                 MetricTypes = metricTypes,
                 ComputedMetrics = computedMetricTypes,
-                Algorithm = contract.Algorithm,
+                Algorithm = Mapper.Map<CreateTreeAlgorithm>(contract.Algorithm),
                 OnlyNewIntervals = contract.OnlyNewIntervals
             };
 

@@ -1,0 +1,11 @@
+using System;
+
+namespace IXREMEX.ManagementService.DataEntities.Entities
+{
+    public class Command
+    {
+        public virtual int Id { get; set; }
+        public virtual ServiceInstance ServiceInstance { get; set; }
+        public virtual DateTime Date { get; set; }
+    }
+}

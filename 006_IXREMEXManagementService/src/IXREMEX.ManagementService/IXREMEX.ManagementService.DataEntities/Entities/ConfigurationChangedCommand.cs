@@ -1,0 +1,6 @@
+namespace IXREMEX.ManagementService.DataEntities.Entities
+{
+    public class ConfigurationChangedCommand : Command
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace IXREMEX.ManagementService.DataEntities.Entities
+{
+    public class LogMetricDataSample : MetricDataSample
+    {
+        public virtual string Message { get; set; }
+        public virtual LogLevelType LogLevelType { get; set; }
+    }
+}
