@@ -135,8 +135,9 @@ namespace Microsoft.AspNet.SignalR
         public IHubConnectionContext<dynamic> Clients { get; }
     }
 
-    /// <summary>Client selections for one hub; callerId is set for invocations coming from a client.</summary>
-    internal sealed class HubClients : IHubCallerConnectionContext<dynamic>
+    /// <summary>Client selections for one hub; callerId is set for invocations coming from a client.
+    /// (object here is dynamic to callers: the interfaces are used as IHubCallerConnectionContext&lt;dynamic&gt;.)</summary>
+    internal sealed class HubClients : IHubCallerConnectionContext<object>
     {
         private readonly string _hubName;
         private readonly string _callerId;
@@ -147,19 +148,19 @@ namespace Microsoft.AspNet.SignalR
             _callerId = callerId;
         }
 
-        public dynamic All => new ClientProxy(_hubName, id => true);
+        public object All => new ClientProxy(_hubName, id => true);
 
-        public dynamic Caller => new ClientProxy(_hubName, id => id == _callerId);
+        public object Caller => new ClientProxy(_hubName, id => id == _callerId);
 
-        public dynamic Others => new ClientProxy(_hubName, id => id != _callerId);
+        public object Others => new ClientProxy(_hubName, id => id != _callerId);
 
-        public dynamic AllExcept(params string[] excludeConnectionIds)
+        public object AllExcept(params string[] excludeConnectionIds)
         {
             var excluded = new HashSet<string>(excludeConnectionIds ?? new string[0], StringComparer.Ordinal);
             return new ClientProxy(_hubName, id => !excluded.Contains(id));
         }
 
-        public dynamic Client(string connectionId) => new ClientProxy(_hubName, id => id == connectionId);
+        public object Client(string connectionId) => new ClientProxy(_hubName, id => id == connectionId);
     }
 
     /// <summary>Any method called on it is sent as a hub message to the selected clients of the hub.</summary>
