@@ -3,8 +3,10 @@
 set -euo pipefail
 port_open() { (exec 3<>/dev/tcp/127.0.0.1/61613) 2>/dev/null; }
 port_open && exit 0
-mkdir -p /tmp/ixremex-activemq
-(cd /tmp/ixremex-activemq && nohup java -jar /usr/share/activemq/bin/activemq.jar start \
+base=/tmp/ixremex-activemq
+mkdir -p $base/conf $base/data
+(cd $base && nohup java -Dactivemq.home=/usr/share/activemq -Dactivemq.base=$base -Dactivemq.conf=$base/conf \
+  -Dactivemq.data=$base/data -jar /usr/share/activemq/bin/activemq.jar start \
   'broker:(tcp://127.0.0.1:61616,stomp://127.0.0.1:61613)?useJmx=false&persistent=false' \
   > activemq.log 2>&1 < /dev/null &)
 for i in $(seq 1 60); do

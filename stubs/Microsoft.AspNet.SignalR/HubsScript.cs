@@ -45,7 +45,7 @@ namespace Microsoft.AspNet.SignalR
         $.each(connection.proxies, function (key, proxy) {
             var bound = proxy._clientBound || (proxy._clientBound = {});
             $.each(proxy.client || {}, function (name, fn) {
-                if (!$.isFunction(fn) || bound[name] === fn) { return; }
+                if (typeof fn !== ""function"" || bound[name] === fn) { return; }
                 if (bound[name]) { proxy.off(name, bound[name]); }
                 proxy.on(name, fn);
                 bound[name] = fn;

@@ -3,10 +3,13 @@
 // (a JavaScript proxy script) over HTTP, invoking hub methods by name.
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Diagnostics;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
@@ -225,11 +228,25 @@ namespace Microsoft.AspNet.SignalR
 
         private static string Param(HttpContext context, string name)
         {
-            var request = context.Request.Unvalidated;
-            var value = request.QueryString[name];
+            var value = context.Request.Unvalidated.QueryString[name];
             if (value == null && string.Equals(context.Request.HttpMethod, "POST", StringComparison.OrdinalIgnoreCase))
-                value = request.Form[name];
+                value = Body(context)[name];
             return value;
+        }
+
+        /// <summary>The url-encoded fields of a POST body. Read by hand: the .NET client sends it with no Content-Type,
+        /// which Request.Form ignores.</summary>
+        private static NameValueCollection Body(HttpContext context)
+        {
+            const string key = "SignalR.Body";
+            if (context.Items[key] is NameValueCollection fields) return fields;
+            var input = context.Request.InputStream;
+            if (input.CanSeek) input.Position = 0;
+            string text;
+            using (var reader = new StreamReader(input, Encoding.UTF8, false, 4096, true)) text = reader.ReadToEnd();
+            fields = HttpUtility.ParseQueryString(text, Encoding.UTF8);
+            context.Items[key] = fields;
+            return fields;
         }
 
         /// <summary>The connection id carried by the connection token, for the long-polling transport.</summary>

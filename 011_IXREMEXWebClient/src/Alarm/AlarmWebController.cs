@@ -4,6 +4,7 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using IXREMEX.ManagementService.Contracts.DataContracts.Alarms;
+using IXREMEX.ManagementService.Contracts.DataContracts;
 using IXREMEX.WebClient.Communication;
 using IXREMEX.WebClient.Models;
 using IXREMEX.WebClient.Models.TreeConfiguration;

@@ -58,7 +58,7 @@ namespace IXREMEX.ManagementService.Core.DataManagers
                 return;
 
             var moveEndDate = moveStartDate.AddMonths(-1);
-            while (moveEndDate > minDateToMove)
+            while (moveStartDate > minDateToMove)
             {
                 var oldData = _serviceRepository.GetMetricDataForBackup(moveEndDate, moveStartDate);
 

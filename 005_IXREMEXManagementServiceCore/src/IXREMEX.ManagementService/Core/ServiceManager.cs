@@ -579,7 +579,7 @@ namespace IXREMEX.ManagementService.Core
 
                 serviceInstance.Configuration = configuration;
 
-                _serviceRepository.Add(serviceInstance);
+                _serviceRepository.Update(serviceInstance);
             }
 
             foreach (var newItem in newConfiguration)

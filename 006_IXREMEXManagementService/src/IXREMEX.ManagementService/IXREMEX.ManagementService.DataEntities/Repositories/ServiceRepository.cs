@@ -192,7 +192,9 @@ namespace IXREMEX.ManagementService.DataEntities.Repositories
 
                 if (result == null)
                 {
-                    var mType = session.QueryOver<MetricType>()
+                    var mType = metricValueType == MetricValueType.Custom
+                        ? GetCustomMetric(customMetricIdentifier)
+                        : session.QueryOver<MetricType>()
                         .Where(x => x.ValueType == metricValueType)
                         .SingleOrDefault();
                     result = new MeasuredMetric { ServiceInstance = serviceInstance, MetricType = mType };

@@ -1,0 +1,67 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Sockets;
+using System.ServiceModel;
+using System.Threading;
+using IXREMEX.ManagementService.Contracts.Services;
+using Xunit;
+
+namespace IXREMEX.Tests
+{
+    /// <summary>
+    /// Starts the management service from its build output (unless it already runs) for the tests of one collection.
+    /// </summary>
+    public class ManagementServiceFixture : IDisposable
+    {
+        private readonly Process _process;
+
+        public ManagementServiceFixture()
+        {
+            if (PortOpen(8702))
+            {
+                return;
+            }
+            var exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../003_part/src/bin/Debug/IXREMEX.ManagementService.exe"));
+            _process = Process.Start(new ProcessStartInfo("mono", exe) { WorkingDirectory = Path.GetDirectoryName(exe), UseShellExecute = false });
+            for (var i = 0; i < 60 && !PortOpen(8702); i++)
+            {
+                Thread.Sleep(500);
+            }
+        }
+
+        public IManagementService Soap()
+        {
+            var binding = new BasicHttpBinding { MaxReceivedMessageSize = 67108864 };
+            return new ChannelFactory<IManagementService>(binding, "http://127.0.0.1:8701/ManagementService").CreateChannel();
+        }
+
+        public static bool PortOpen(int port)
+        {
+            try
+            {
+                using (new TcpClient("127.0.0.1", port))
+                {
+                    return true;
+                }
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
+        public void Dispose()
+        {
+            if (_process != null && !_process.HasExited)
+            {
+                _process.Kill();
+            }
+        }
+    }
+
+    [CollectionDefinition("management")]
+    public class ManagementCollection : ICollectionFixture<ManagementServiceFixture>
+    {
+    }
+}
