@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Web.Compilation;
 using System.Web.Configuration;
 using Microsoft.Owin;
@@ -38,8 +39,23 @@ namespace Microsoft.AspNet.SignalR
                 if (_started) return;
                 if (!string.Equals(WebConfigurationManager.AppSettings["owin:AutomaticAppStartup"], "false", StringComparison.OrdinalIgnoreCase))
                     RunStartup();
+                if (_path != null) ReserveThreads();
                 _started = true;
             }
+        }
+
+        /// <summary>
+        /// Mono's HttpRuntime keeps a pool thread waiting for every request in flight, held long polls included, and the
+        /// pool adds threads slowly past its minimum: keep the minimum above the number of clients polling at once, else
+        /// every other request of the site waits for a free thread. (appSetting SignalR:MinWorkerThreads, default 250.)
+        /// </summary>
+        private static void ReserveThreads()
+        {
+            if (!int.TryParse(WebConfigurationManager.AppSettings["SignalR:MinWorkerThreads"], out var wanted)) wanted = 250;
+            ThreadPool.GetMinThreads(out var workers, out var io);
+            ThreadPool.GetMaxThreads(out var maxWorkers, out _);
+            wanted = Math.Min(wanted, maxWorkers);
+            if (workers < wanted) ThreadPool.SetMinThreads(wanted, io);
         }
 
         private static void RunStartup()

@@ -1,0 +1,23 @@
+#!/bin/bash
+# Starts (after MariaDB and ActiveMQ) or stops the management service built by `dotnet build IXREMEX.sln`.
+# SOAP: http://127.0.0.1:8701/ManagementService  REST: http://127.0.0.1:8702/ClientService
+set -euo pipefail
+cd "$(dirname "$0")/.."
+pidfile=/tmp/ixremex-management-service.pid
+case "${1:-start}" in
+  start)
+    bash scripts/db.sh
+    bash scripts/activemq.sh
+    cd 003_part/src/bin/Debug
+    nohup mono IXREMEX.ManagementService.exe > management-service.log 2>&1 < /dev/null &
+    echo $! > $pidfile
+    for i in $(seq 1 60); do
+      (exec 3<>/dev/tcp/127.0.0.1/8702) 2>/dev/null && exit 0
+      sleep 1
+    done
+    echo "management service did not start, see 003_part/src/bin/Debug/management-service.log" >&2
+    exit 1 ;;
+  stop)
+    [ -f $pidfile ] && kill "$(cat $pidfile)" 2>/dev/null || true
+    rm -f $pidfile ;;
+esac
