@@ -179,7 +179,17 @@ namespace Microsoft.AspNet.SignalR
 
             var failure = "There was an error invoking Hub method '" + hubName + "." + method.Name + "'.";
             object result;
-            var hub = (Hub)Activator.CreateInstance(hubType);
+            Hub hub;
+            try
+            {
+                hub = (Hub)Activator.CreateInstance(hubType);
+            }
+            catch (Exception e)
+            {
+                Trace.TraceError("SignalR: " + failure + " The hub could not be created: " + e);
+                Reply(Json.Member("E", failure));
+                return;
+            }
             try
             {
                 hub.Context = new HubCallerContext(connection.Id);

@@ -4,7 +4,9 @@ using System.IO;
 using System.Net.Sockets;
 using System.ServiceModel;
 using System.Threading;
+using IXREMEX.ManagementService.Contracts.DataContracts;
 using IXREMEX.ManagementService.Contracts.Services;
+using IXREMEX.WebClient.Communication;
 using Xunit;
 
 namespace IXREMEX.Tests
@@ -34,6 +36,24 @@ namespace IXREMEX.Tests
         {
             var binding = new BasicHttpBinding { MaxReceivedMessageSize = 67108864 };
             return new ChannelFactory<IManagementService>(binding, "http://127.0.0.1:8701/ManagementService").CreateChannel();
+        }
+
+        public ServiceInstanceContract NewInstance(string name = "service")
+        {
+            var soap = Soap();
+            var report = soap.RegisterReportService();
+            soap.SendHardwareConfiguration(new HardwareConfigurationContract { ReportServiceId = report.ReportServiceId, CpuName = "cpu", CpuCores = 4, TotalMemory = 2048 });
+            var service = ManagementServiceClient.CreateService(new ServiceContract { Name = name });
+            return soap.RegisterServiceInstance(new ServiceInstanceContract { ServiceId = service.Id, ReportServiceId = report.ReportServiceId });
+        }
+
+        public static ServiceInstanceMetricDataContract Sample(int instanceId, MetricDataTypeContract type, DateTime date, double value, string custom = null)
+        {
+            return new ServiceInstanceMetricDataContract
+            {
+                ServiceInstanceId = instanceId,
+                MetricData = new NumericMetricDataContract { Date = date, TypeContract = type, Value = value, CustomMetricUniqueIdentifier = custom }
+            };
         }
 
         public static bool PortOpen(int port)

@@ -17,28 +17,13 @@ namespace IXREMEX.Tests
     [Collection("management")]
     public class ManagementServiceTests
     {
+        private readonly ManagementServiceFixture _fixture;
         private readonly IManagementService _soap;
 
         public ManagementServiceTests(ManagementServiceFixture fixture)
         {
+            _fixture = fixture;
             _soap = fixture.Soap();
-        }
-
-        internal ServiceInstanceContract NewInstance(string name = "service")
-        {
-            var report = _soap.RegisterReportService();
-            _soap.SendHardwareConfiguration(new HardwareConfigurationContract { ReportServiceId = report.ReportServiceId, CpuName = "cpu", CpuCores = 4, TotalMemory = 2048 });
-            var service = ManagementServiceClient.CreateService(new ServiceContract { Name = name });
-            return _soap.RegisterServiceInstance(new ServiceInstanceContract { ServiceId = service.Id, ReportServiceId = report.ReportServiceId });
-        }
-
-        internal static ServiceInstanceMetricDataContract Sample(int instanceId, MetricDataTypeContract type, DateTime date, double value, string custom = null)
-        {
-            return new ServiceInstanceMetricDataContract
-            {
-                ServiceInstanceId = instanceId,
-                MetricData = new NumericMetricDataContract { Date = date, TypeContract = type, Value = value, CustomMetricUniqueIdentifier = custom }
-            };
         }
 
         internal static MetricDataFilterContract Filter(int id, MetricDataTypeContract type, MetricDataFilterItemDataModeContract mode, int? count = 100, string custom = null,
@@ -60,7 +45,7 @@ namespace IXREMEX.Tests
         [Fact]
         public void RegisteredInstanceShowsItsServiceHardwareAndStatus()
         {
-            var instance = NewInstance("registered");
+            var instance = _fixture.NewInstance("registered");
             Assert.Equal(4, ManagementServiceClient.GetHardwareConfiguration(instance.InstanceId).CpuCores);
             Assert.Equal(ServiceStatusTypeDataContract.Running, ManagementServiceClient.GetServiceInstance(instance.InstanceId).Status);
             Assert.Equal(instance.InstanceId, ManagementServiceClient.GetServiceInstances(instance.ServiceId).Single().InstanceId);
@@ -72,7 +57,7 @@ namespace IXREMEX.Tests
         [Fact]
         public void SamplesAreStoredUnderTheirMetricsAndQueriedAllOrAveraged()
         {
-            var instance = NewInstance();
+            var instance = _fixture.NewInstance();
             var custom = Guid.NewGuid().ToString();
             _soap.RegisterCustomMetrics(new List<CustomMeasuredMetricDataContract> { new CustomMeasuredMetricDataContract { Name = "queue", UniqueIdentifier = custom } });
             Assert.True(_soap.IsCustomMetricRegistered(custom));
@@ -80,11 +65,11 @@ namespace IXREMEX.Tests
             var date = DateTime.UtcNow.AddSeconds(-2);
             _soap.SendMetricData(new List<ServiceInstanceMetricDataContract>
             {
-                Sample(instance.InstanceId, MetricDataTypeContract.Cpu, date, 10),
-                Sample(instance.InstanceId, MetricDataTypeContract.Cpu, date, 30),
-                Sample(instance.InstanceId, MetricDataTypeContract.Custom, date, 5, custom),
+                ManagementServiceFixture.Sample(instance.InstanceId, MetricDataTypeContract.Cpu, date, 10),
+                ManagementServiceFixture.Sample(instance.InstanceId, MetricDataTypeContract.Cpu, date, 30),
+                ManagementServiceFixture.Sample(instance.InstanceId, MetricDataTypeContract.Custom, date, 5, custom),
                 new ServiceInstanceMetricDataContract { ServiceInstanceId = instance.InstanceId, MetricData = new LogMetricDataContract { Date = date, TypeContract = MetricDataTypeContract.Log, Message = "disk full", LogLevelType = LogLevelTypeContract.Error } },
-                Sample(int.MaxValue, MetricDataTypeContract.Cpu, date, 1)
+                ManagementServiceFixture.Sample(int.MaxValue, MetricDataTypeContract.Cpu, date, 1)
             });
 
             var metrics = ManagementServiceClient.GetServiceInstanceMetrics(instance.InstanceId);
@@ -106,9 +91,9 @@ namespace IXREMEX.Tests
         [Fact]
         public void DateFilterAndCountPickTheSamples()
         {
-            var instance = NewInstance();
+            var instance = _fixture.NewInstance();
             var start = DateTime.UtcNow.AddMinutes(-10);
-            _soap.SendMetricData(Enumerable.Range(0, 5).Select(i => Sample(instance.InstanceId, MetricDataTypeContract.Cpu, start.AddMinutes(i), i)).ToList());
+            _soap.SendMetricData(Enumerable.Range(0, 5).Select(i => ManagementServiceFixture.Sample(instance.InstanceId, MetricDataTypeContract.Cpu, start.AddMinutes(i), i)).ToList());
             var filter = Filter(instance.InstanceId, MetricDataTypeContract.Cpu, MetricDataFilterItemDataModeContract.All, 3);
             Assert.Equal(new double?[] { 2, 3, 4 }, Data(filter).Cast<NumericMetricDataContract>().Select(x => x.Value));
             filter.Last = false;
@@ -126,7 +111,7 @@ namespace IXREMEX.Tests
         [Fact]
         public void StatusChangesQueueCommandsWithinTheGuards()
         {
-            var instance = NewInstance();
+            var instance = _fixture.NewInstance();
             var operation = new ServiceInstanceStatusChangeOperationDataContract { ServiceId = instance.InstanceId, Operation = ServiceStatusOperationTypeDataContract.Start };
             Assert.True(ManagementServiceClient.ChangeServiceInstanceStatus(operation));
             Assert.Empty(_soap.GetCommands(new List<ServiceInstanceContract> { instance }));
@@ -149,7 +134,7 @@ namespace IXREMEX.Tests
         [Fact]
         public void ChangedConfigurationQueuesACommandAndAnUnchangedOneDoesNot()
         {
-            var instance = NewInstance();
+            var instance = _fixture.NewInstance();
             var instances = new List<ServiceInstanceContract> { instance };
             var configuration = new ServiceConfigurationContract
             {
@@ -180,7 +165,7 @@ namespace IXREMEX.Tests
         [Fact]
         public void MarkedIntervalsAreListedRemovedAndQueueATree()
         {
-            var instance = NewInstance();
+            var instance = _fixture.NewInstance();
             var start = DateTime.UtcNow.AddHours(-1);
             ManagementServiceClient.MarkIntervals(new MarkIntervalsContract
             {
@@ -220,9 +205,9 @@ namespace IXREMEX.Tests
         [Fact]
         public void DailyJobMovesOldSamplesToBlobsAndAQueryReachingBackRestoresThem()
         {
-            var instance = NewInstance();
+            var instance = _fixture.NewInstance();
             var old = DateTime.UtcNow.AddMonths(-5);
-            _soap.SendMetricData(new List<ServiceInstanceMetricDataContract> { Sample(instance.InstanceId, MetricDataTypeContract.Cpu, old, 42) });
+            _soap.SendMetricData(new List<ServiceInstanceMetricDataContract> { ManagementServiceFixture.Sample(instance.InstanceId, MetricDataTypeContract.Cpu, old, 42) });
             new MoveMeasuredDataToBlobJob(Container.Instance.Resolve<BackupMetricsDataManager>()).Execute(null).Wait();
 
             var serviceManager = Container.Instance.Resolve<ServiceManager>();
