@@ -1,6 +1,6 @@
 #!/bin/bash
-# Starts or stops the report service under mono-service from its build output (build it first;
-# it needs MariaDB, see scripts/db.sh, and the management service running).
+# Starts or stops the report service under mono-service from its build output (build it first; the
+# management service must run). Start creates its database when missing (scripts/db.sh).
 #   scripts/report-service.sh start|stop
 set -euo pipefail
 cd "$(dirname "$0")/.."
@@ -10,6 +10,7 @@ running() { [ -s "$lock" ] && kill -0 "$(cat "$lock")" 2>/dev/null; }
 case "${1:-}" in
   start)
     running && { echo "report service already runs"; exit 0; }
+    bash scripts/db.sh
     mkdir -p run
     mono-service -l:"$lock" -d:"$dir" "$dir/IXREMEX.ReportService.exe"
     for _ in $(seq 1 60); do

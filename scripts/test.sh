@@ -5,4 +5,4 @@ cd "$(dirname "$0")/.."
 bash scripts/db.sh
 bash scripts/activemq.sh
 dotnet build IXREMEX.sln
-dotnet test IXREMEX.sln --no-build
+dotnet test IXREMEX.sln --no-build -m:1

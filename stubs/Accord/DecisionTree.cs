@@ -1,136 +1,128 @@
-// Stand-in for Accord.NET (not served by any registry here), written for IXREMEX from its callers:
-// a decision tree over DecisionVariable inputs, its Decide walk and node traversals.
+// Stand-in for Accord.NET decision trees, written for IXREMEX from its callers: the tree, its nodes and
+// input variables (field names kept, as trees are stored with BinaryFormatter).
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 
 namespace Accord.MachineLearning.DecisionTrees
 {
-    /// <summary>A way to enumerate the nodes of a tree starting at its root.</summary>
-    public delegate IEnumerable<DecisionNode> DecisionTraversalMethod(DecisionNode root);
+    // Cast to IXREMEX's ComparisonKindEntity: keep the order.
+    [Serializable]
+    public enum ComparisonKind { None, Equal, NotEqual, GreaterThanOrEqual, GreaterThan, LessThan, LessThanOrEqual }
 
-    /// <summary>Node traversals usable with <see cref="DecisionTree.Traverse"/>.</summary>
-    public static class DecisionTreeTraversal
+    [Serializable]
+    public enum DecisionVariableKind { Discrete, Continuous }
+
+    [Serializable]
+    public class DecisionVariable
     {
-        /// <summary>Pre-order depth-first: a node, then each of its branches in order.</summary>
-        public static IEnumerable<DecisionNode> DepthFirst(DecisionNode root)
-        {
-            if (root == null)
-                yield break;
+        private readonly string name;
+        private readonly DecisionVariableKind nature;
+        internal readonly int numberOfSymbols;
 
-            var stack = new Stack<DecisionNode>();
-            stack.Push(root);
-            while (stack.Count > 0)
+        public DecisionVariable(string name, int range) { this.name = name; numberOfSymbols = range; }
+
+        public DecisionVariable(string name, DecisionVariableKind kind) { this.name = name; nature = kind; }
+
+        public string Name => name;
+
+        public DecisionVariableKind Nature => nature;
+    }
+
+    [Serializable]
+    public class DecisionNode
+    {
+        private readonly DecisionBranchNodeCollection branches;
+
+        public DecisionNode() { branches = new DecisionBranchNodeCollection(this); }
+
+        public double? Value { get; set; }
+
+        public ComparisonKind Comparison { get; set; }
+
+        public int? Output { get; set; }
+
+        public DecisionNode Parent { get; set; }
+
+        public DecisionBranchNodeCollection Branches => branches;
+
+        public bool IsLeaf => branches.Count == 0;
+
+        internal bool Compute(double x)
+        {
+            var v = Value ?? double.NaN;
+            switch (Comparison)
             {
-                var node = stack.Pop();
-                yield return node;
-                for (int i = node.Branches.Count - 1; i >= 0; i--)
-                    stack.Push(node.Branches[i]);
+                case ComparisonKind.None: return true;
+                case ComparisonKind.Equal: return x == v;
+                case ComparisonKind.NotEqual: return x != v;
+                case ComparisonKind.GreaterThanOrEqual: return x >= v;
+                case ComparisonKind.GreaterThan: return x > v;
+                case ComparisonKind.LessThan: return x < v;
+                default: return x <= v;
             }
         }
+    }
 
-        /// <summary>Level by level, left to right.</summary>
-        public static IEnumerable<DecisionNode> BreadthFirst(DecisionNode root)
+    [Serializable]
+    public class DecisionBranchNodeCollection : Collection<DecisionNode>
+    {
+        private readonly DecisionNode owner;
+
+        public DecisionBranchNodeCollection(DecisionNode owner) { this.owner = owner; }
+
+        public int AttributeIndex { get; set; }
+
+        protected override void InsertItem(int index, DecisionNode item)
         {
-            if (root == null)
-                yield break;
+            item.Parent = owner;
+            base.InsertItem(index, item);
+        }
+    }
 
-            var queue = new Queue<DecisionNode>();
-            queue.Enqueue(root);
-            while (queue.Count > 0)
-            {
-                var node = queue.Dequeue();
-                yield return node;
-                foreach (var child in node.Branches)
-                    queue.Enqueue(child);
-            }
+    public delegate IEnumerable<DecisionNode> DecisionTraversalMethod(DecisionNode root);
+
+    public static class DecisionTreeTraversal
+    {
+        public static IEnumerable<DecisionNode> DepthFirst(DecisionNode root)
+        {
+            if (root == null) yield break;
+            yield return root;
+            foreach (var child in root.Branches)
+                foreach (var node in DepthFirst(child))
+                    yield return node;
         }
     }
 
     [Serializable]
     public class DecisionTree
     {
-        private readonly DecisionVariable[] attributes;
-        private readonly int numberOfClasses;
+        internal readonly DecisionVariable[] attributes;
+        internal readonly int numberOfClasses;
 
         public DecisionTree(DecisionVariable[] inputs, int classes)
         {
-            if (inputs == null)
-                throw new ArgumentNullException(nameof(inputs));
-            if (classes < 1)
-                throw new ArgumentOutOfRangeException(nameof(classes), classes, "A tree needs at least one class.");
-            for (int i = 0; i < inputs.Length; i++)
-                if (inputs[i] == null)
-                    throw new ArgumentException("Input variable " + i + " is null.", nameof(inputs));
-
             attributes = (DecisionVariable[])inputs.Clone();
             numberOfClasses = classes;
         }
 
-        /// <summary>The input columns, in order.</summary>
-        public DecisionVariable[] Attributes => attributes;
-
-        public int NumberOfInputs => attributes.Length;
-
-        public int NumberOfClasses => numberOfClasses;
-
         public DecisionNode Root { get; set; }
 
-        /// <summary>
-        /// Walks from the root along the first branch whose comparison holds for the input and
-        /// returns the class of the leaf reached. Returns -1 when the tree is empty, when no branch
-        /// matches the input, or when the node reached has no Output (rejection).
-        /// </summary>
+        /// <summary>Follows the first branch that holds; -1 when none holds or the node reached has no Output.</summary>
         public int Decide(double[] input)
         {
-            if (input == null)
-                throw new ArgumentNullException(nameof(input));
-
             var node = Root;
-            if (node == null)
-                return -1;
-
-            while (!node.IsLeaf)
+            while (node != null && !node.IsLeaf)
             {
-                int attribute = node.Branches.AttributeIndex;
-                if (attribute < 0 || attribute >= input.Length)
-                    throw new ArgumentException("The input has " + input.Length + " values but the tree tests column " + attribute + ".", nameof(input));
-
-                double x = input[attribute];
                 DecisionNode next = null;
                 foreach (var child in node.Branches)
-                {
-                    if (child.Compute(x))
-                    {
-                        next = child;
-                        break;
-                    }
-                }
-
-                if (next == null)
-                    return node.Output ?? -1;
+                    if (child.Compute(input[node.Branches.AttributeIndex])) { next = child; break; }
+                if (next == null) break;
                 node = next;
             }
-
-            return node.Output ?? -1;
+            return node?.Output ?? -1;
         }
 
-        /// <summary>Same as <see cref="Decide(double[])"/> for integer (discrete) inputs.</summary>
-        public int Decide(int[] input)
-        {
-            if (input == null)
-                throw new ArgumentNullException(nameof(input));
-            var x = new double[input.Length];
-            for (int i = 0; i < x.Length; i++)
-                x[i] = input[i];
-            return Decide(x);
-        }
-
-        /// <summary>Enumerates the nodes of the tree with the given traversal, e.g. DecisionTreeTraversal.DepthFirst.</summary>
-        public IEnumerable<DecisionNode> Traverse(DecisionTraversalMethod method)
-        {
-            if (method == null)
-                throw new ArgumentNullException(nameof(method));
-            return method(Root);
-        }
+        public IEnumerable<DecisionNode> Traverse(DecisionTraversalMethod method) => method(Root);
     }
 }

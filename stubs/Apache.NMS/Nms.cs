@@ -1,29 +1,27 @@
-// Stand-in for Apache.NMS / Apache.NMS.ActiveMQ (not served here), written for IXREMEX from its callers:
-// the messaging interfaces the project programs against.
+// Stand-in for Apache.NMS / Apache.NMS.ActiveMQ, written for IXREMEX from its callers: the messaging
+// interfaces, the queue and the connection factory; each session is one STOMP connection (Stomp.cs).
 using System;
-using System.Collections;
+using System.Collections.Generic;
 
 namespace Apache.NMS
 {
-	/// <summary>A connection to the broker; sessions are created from it.</summary>
-	public interface IConnection : IDisposable
+	public interface IConnection
 	{
-		/// <summary>Starts delivery of messages to the consumers of this connection's sessions.</summary>
+		/// <summary>Starts delivery to the consumers of this connection's sessions.</summary>
 		void Start();
 
 		ISession CreateSession();
 
-		/// <summary>Closes every session of this connection.</summary>
 		void Close();
 	}
 
-	public interface ISession : IDisposable
+	public interface ISession
 	{
 		IMessageProducer CreateProducer(IDestination destination);
 
 		IMessageConsumer CreateConsumer(IDestination destination);
 
-		/// <summary>A consumer that only receives messages matching the JMS-style selector, e.g. <c>topic = 'x'</c>.</summary>
+		/// <summary>A consumer of the messages matching a JMS selector, e.g. <c>topic = 'x'</c>.</summary>
 		IMessageConsumer CreateConsumer(IDestination destination, string selector);
 	}
 
@@ -31,16 +29,11 @@ namespace Apache.NMS
 	{
 	}
 
-	public interface IQueue : IDestination
-	{
-		string QueueName { get; }
-	}
-
-	public interface IMessageProducer : IDisposable
+	public interface IMessageProducer
 	{
 		ITextMessage CreateTextMessage(string text);
 
-		/// <summary>Sends the message and waits until the broker has accepted it.</summary>
+		/// <summary>Returns once the broker has taken the message.</summary>
 		void Send(IMessage message);
 
 		void Close();
@@ -48,62 +41,93 @@ namespace Apache.NMS
 
 	public interface IMessage
 	{
-		/// <summary>Application properties; travel as message headers (received values are strings).</summary>
+		/// <summary>Sent as message headers, which selectors test.</summary>
 		IPrimitiveMap Properties { get; }
 
-		/// <summary>Id the broker gave the message (null on a message that was only created, not received).</summary>
 		string NMSMessageId { get; }
 	}
 
 	public interface ITextMessage : IMessage
 	{
-		string Text { get; set; }
+		string Text { get; }
 	}
 
-	/// <summary>A map of property names to primitive values (string, bool, numbers, char).</summary>
 	public interface IPrimitiveMap
 	{
-		/// <summary>The value, or null when the key is absent.</summary>
 		object this[string key] { get; set; }
-
-		int Count { get; }
-
-		ICollection Keys { get; }
-
-		bool Contains(object key);
-
-		void Remove(object key);
-
-		void Clear();
-
-		string GetString(string key);
-
-		void SetString(string key, string value);
 	}
 
 	public delegate void MessageListener(IMessage message);
 
-	public interface IMessageConsumer : IDisposable
+	public interface IMessageConsumer
 	{
-		/// <summary>A message already received or available right now, else null. The message is acknowledged as it is returned.</summary>
+		/// <summary>A message already received, acknowledged as it is returned; else null.</summary>
 		IMessage ReceiveNoWait();
 
-		/// <summary>Messages are pushed to the handlers from a background thread, and acknowledged once they ran.</summary>
+		/// <summary>Called on the session's thread for each message, which is acknowledged after it.</summary>
 		event MessageListener Listener;
 
 		void Close();
 	}
+}
 
-	/// <summary>Raised for broker errors (ERROR frames), protocol errors and lost connections.</summary>
-	[Serializable]
-	public class NMSException : Exception
+namespace Apache.NMS.ActiveMQ.Commands
+{
+	/// <summary>A queue; "name?consumer.prefetchSize=1" gives options to its consumers.</summary>
+	public class ActiveMQQueue : IDestination
 	{
-		public NMSException(string message) : base(message)
+		internal readonly string Name;
+
+		public ActiveMQQueue(string name)
 		{
+			Name = name;
+		}
+	}
+}
+
+namespace Apache.NMS.ActiveMQ
+{
+	/// <summary>Connects to the broker's STOMP connector, e.g. tcp://127.0.0.1:61613.</summary>
+	public class ConnectionFactory
+	{
+		private readonly Uri _uri;
+
+		public ConnectionFactory(string brokerUri)
+		{
+			_uri = new Uri(brokerUri);
 		}
 
-		public NMSException(string message, Exception inner) : base(message, inner)
+		public IConnection CreateConnection() => new Connection(_uri);
+	}
+
+	internal sealed class Connection : IConnection
+	{
+		private readonly Uri _uri;
+		private readonly List<Session> _sessions = new List<Session>();
+
+		public Connection(Uri uri)
 		{
+			_uri = uri;
+		}
+
+		public volatile bool Started;
+
+		public void Start() => Started = true;
+
+		public ISession CreateSession()
+		{
+			var session = new Session(this, _uri);
+			lock (_sessions) _sessions.Add(session);
+			return session;
+		}
+
+		public void Close()
+		{
+			lock (_sessions)
+			{
+				foreach (var session in _sessions) session.Close();
+				_sessions.Clear();
+			}
 		}
 	}
 }

@@ -1,584 +1,291 @@
-// Stand-in for Apache.NMS / Apache.NMS.ActiveMQ (not served here), written for IXREMEX from its callers:
-// talks STOMP 1.1/1.2 to the ActiveMQ broker over one TCP connection per session.
+// Stand-in for Apache.NMS.ActiveMQ, written for IXREMEX from its callers: a session talks STOMP 1.2 over its own
+// TCP connection, read by a thread that waits with Socket.Poll; consumers acknowledge each message (client-individual).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Net;
+using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
+using Apache.NMS.ActiveMQ.Commands;
 
 namespace Apache.NMS.ActiveMQ
 {
-	/// <summary>One STOMP frame: command, headers in order (the first of repeated names wins), body.</summary>
-	internal sealed class StompFrame
+	internal sealed class Session : ISession
 	{
-		public StompFrame(string command)
-		{
-			Command = command;
-		}
-
-		public string Command { get; }
-
-		public List<KeyValuePair<string, string>> Headers { get; } = new List<KeyValuePair<string, string>>();
-
-		public byte[] Body { get; set; } = new byte[0];
-
-		public string this[string name]
-		{
-			get
-			{
-				foreach (var header in Headers)
-				{
-					if (header.Key == name)
-					{
-						return header.Value;
-					}
-				}
-				return null;
-			}
-			set
-			{
-				Headers.RemoveAll(h => h.Key == name);
-				if (value != null)
-				{
-					Headers.Add(new KeyValuePair<string, string>(name, value));
-				}
-			}
-		}
-	}
-
-	/// <summary>
-	/// A STOMP connection. Writes are serialized by a lock; reading is done by whichever thread holds
-	/// <see cref="PumpLock"/> and calls <see cref="Pump"/>, which waits with Socket.Poll (never a timed-out read)
-	/// and hands MESSAGE frames to the owner's callback and RECEIPT/ERROR frames to the waiting request.
-	/// </summary>
-	internal sealed class StompChannel
-	{
-		private const int MaxHeaderBytes = 1024 * 1024;
-		private static readonly UTF8Encoding Utf8 = new UTF8Encoding(false);
-
-		private readonly object _writeLock = new object();
-		private readonly ConcurrentDictionary<string, ReceiptWaiter> _receipts = new ConcurrentDictionary<string, ReceiptWaiter>();
-		private readonly Action<StompFrame> _onMessage;
-		private readonly string _endpoint;
-		private Socket _socket;
-		private byte[] _buffer = new byte[64 * 1024];
-		private int _start;
-		private int _end;
-		private int _receiptSequence;
-		private volatile bool _connected;
+		private static readonly Encoding Utf8 = new UTF8Encoding(false);
+		private readonly Connection _connection;
+		private readonly TcpClient _client;
+		private readonly object _requestLock = new object(), _writeLock = new object();
+		private readonly ManualResetEventSlim _answered = new ManualResetEventSlim();
+		private readonly ConcurrentDictionary<string, Consumer> _consumers = new ConcurrentDictionary<string, Consumer>();
+		private byte[] _buffer = new byte[65536];
+		private int _length, _receipts, _subscriptions;
+		private string _receipt, _error;
 		private volatile Exception _failure;
+		private volatile bool _closed;
 
-		/// <summary>Held by the thread that reads from the socket.</summary>
-		public readonly object PumpLock = new object();
-
-		private StompChannel(string endpoint, Action<StompFrame> onMessage)
+		public Session(Connection connection, Uri uri)
 		{
-			_endpoint = endpoint;
-			_onMessage = onMessage;
+			_connection = connection;
+			_client = new TcpClient(uri.Host, uri.Port > 0 ? uri.Port : 61613) { NoDelay = true };
+			new Thread(Read) { IsBackground = true, Name = "NMS session" }.Start();
+			Request("CONNECT", "", "accept-version", "1.2", "host", uri.Host, "heart-beat", "0,0");
 		}
 
-		/// <summary>The STOMP version the broker chose ("1.0", "1.1" or "1.2").</summary>
-		public string Version { get; private set; }
+		public bool Started => _connection.Started;
 
-		public bool IsFailed => _failure != null;
+		public IMessageProducer CreateProducer(IDestination destination) => new Producer(this, ((ActiveMQQueue)destination).Name);
 
-		private bool Escaping => Version != null && Version != "1.0";
+		public IMessageConsumer CreateConsumer(IDestination destination) => CreateConsumer(destination, null);
 
-		/// <summary>Opens the TCP connection and does the CONNECT / CONNECTED handshake.</summary>
-		public static StompChannel Open(BrokerAddress address, Action<StompFrame> onMessage, int timeoutMs)
+		public IMessageConsumer CreateConsumer(IDestination destination, string selector)
 		{
-			var channel = new StompChannel(address.Host + ":" + address.Port, onMessage);
-			channel._socket = ConnectSocket(address.Host, address.Port);
-			try
-			{
-				var connect = new StompFrame("CONNECT");
-				connect["accept-version"] = "1.1,1.2";
-				connect["host"] = address.Host;
-				connect["heart-beat"] = "0,0";
-				if (address.UserName != null)
-				{
-					connect["login"] = address.UserName;
-					connect["passcode"] = address.Password ?? "";
-				}
-				channel.Write(connect);
-
-				var deadline = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-				while (!channel._connected)
-				{
-					if (DateTime.UtcNow > deadline)
-					{
-						throw new NMSException("No CONNECTED answer from " + channel._endpoint +
-							" within " + timeoutMs + " ms; is it the broker's STOMP port?");
-					}
-					lock (channel.PumpLock)
-					{
-						channel.Pump(100 * 1000);
-					}
-				}
-				return channel;
-			}
-			catch
-			{
-				channel.Abort();
-				throw;
-			}
+			var name = ((ActiveMQQueue)destination).Name.Split('?');
+			var id = "s" + Interlocked.Increment(ref _subscriptions);
+			var consumer = _consumers[id] = new Consumer(this, id);
+			var headers = new List<string> { "id", id, "destination", "/queue/" + name[0], "ack", "client-individual" };
+			if (!string.IsNullOrEmpty(selector)) headers.AddRange(new[] { "selector", selector });
+			// consumer.X=v options of the queue name are ActiveMQ's activemq.X headers
+			if (name.Length > 1)
+				foreach (var option in name[1].Split('&').Select(o => o.Split('=')))
+					headers.AddRange(new[] { option[0].Replace("consumer.", "activemq."), option[1] });
+			Request("SUBSCRIBE", "", headers.ToArray());
+			return consumer;
 		}
 
-		private static Socket ConnectSocket(string host, int port)
+		public void Send(string queue, TextMessage message)
 		{
-			IPAddress[] addresses;
-			if (IPAddress.TryParse(host, out var literal))
-			{
-				addresses = new[] { literal };
-			}
-			else
-			{
-				try
-				{
-					addresses = Dns.GetHostAddresses(host);
-				}
-				catch (SocketException ex)
-				{
-					throw new NMSException("Cannot resolve broker host '" + host + "': " + ex.Message, ex);
-				}
-				// IPv4 first: brokers are often bound to 127.0.0.1 only.
-				Array.Sort(addresses, (a, b) => (a.AddressFamily == AddressFamily.InterNetwork ? 0 : 1)
-					.CompareTo(b.AddressFamily == AddressFamily.InterNetwork ? 0 : 1));
-			}
-
-			Exception last = null;
-			foreach (var address in addresses)
-			{
-				var socket = new Socket(address.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
-				try
-				{
-					socket.NoDelay = true;
-					socket.Connect(new IPEndPoint(address, port));
-					return socket;
-				}
-				catch (SocketException ex)
-				{
-					last = ex;
-					socket.Close();
-				}
-			}
-			throw new NMSException("Cannot connect to the broker at " + host + ":" + port +
-				(last != null ? ": " + last.Message : ""), last);
+			var headers = new List<string> { "destination", "/queue/" + queue, "persistent", "true" };
+			foreach (var property in (PrimitiveMap)message.Properties)
+				headers.AddRange(new[] { property.Key, Convert.ToString(property.Value, CultureInfo.InvariantCulture) });
+			// no content-length: ActiveMQ keeps it a text message
+			Request("SEND", message.Text, headers.ToArray());
 		}
+
+		public void Ack(TextMessage message) => Write("ACK", "", "id", message.AckId);
 
 		public void ThrowIfFailed()
 		{
-			var failure = _failure;
-			if (failure != null)
-			{
-				throw failure is NMSException ? new NMSException(failure.Message, failure) : new NMSException("Connection failed: " + failure.Message, failure);
-			}
+			if (_failure != null) throw new IOException("Lost the broker connection: " + _failure.Message, _failure);
 		}
 
-		/// <summary>Sends a frame without waiting for the broker.</summary>
-		public void Write(StompFrame frame)
+		public void Unsubscribe(string id)
 		{
-			var bytes = Encode(frame);
-			lock (_writeLock)
-			{
-				ThrowIfFailed();
-				try
-				{
-					int sent = 0;
-					while (sent < bytes.Length)
-					{
-						sent += _socket.Send(bytes, sent, bytes.Length - sent, SocketFlags.None);
-					}
-				}
-				catch (Exception ex) when (ex is SocketException || ex is ObjectDisposedException)
-				{
-					throw Fail(new NMSException("Lost the connection to the broker at " + _endpoint + ": " + ex.Message, ex));
-				}
-			}
+			_consumers.TryRemove(id, out _);
+			if (!_closed && _failure == null) Request("UNSUBSCRIBE", "", "id", id);
 		}
 
-		/// <summary>Sends a frame with a receipt header and waits for the RECEIPT (or throws the ERROR's message).</summary>
-		public void Request(StompFrame frame, int timeoutMs)
-		{
-			var id = "r-" + Interlocked.Increment(ref _receiptSequence).ToString(CultureInfo.InvariantCulture);
-			var waiter = new ReceiptWaiter();
-			_receipts[id] = waiter;
-			try
-			{
-				frame["receipt"] = id;
-				Write(frame);
-				var deadline = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-				while (!waiter.Done.IsSet)
-				{
-					ThrowIfFailed();
-					if (DateTime.UtcNow > deadline)
-					{
-						throw new NMSException("The broker did not confirm " + frame.Command + " within " + timeoutMs + " ms.");
-					}
-					// Read ourselves unless another thread is already reading; then just wait for it to route the receipt.
-					if (Monitor.TryEnter(PumpLock, 10))
-					{
-						try
-						{
-							if (!waiter.Done.IsSet)
-							{
-								Pump(20 * 1000);
-							}
-						}
-						finally
-						{
-							Monitor.Exit(PumpLock);
-						}
-					}
-					else
-					{
-						waiter.Done.Wait(10);
-					}
-				}
-				if (waiter.Error != null)
-				{
-					throw new NMSException(waiter.Error.Message, waiter.Error);
-				}
-			}
-			finally
-			{
-				_receipts.TryRemove(id, out _);
-			}
-		}
-
-		/// <summary>
-		/// Reads what the broker sent, waiting at most <paramref name="waitMicroseconds"/> for the first bytes,
-		/// and routes the complete frames. The caller holds <see cref="PumpLock"/>. Returns the number of frames.
-		/// </summary>
-		public int Pump(int waitMicroseconds)
-		{
-			ThrowIfFailed();
-			int frames = 0;
-			try
-			{
-				int wait = waitMicroseconds;
-				for (int reads = 0; reads < 64 && _socket.Poll(wait, SelectMode.SelectRead); reads++)
-				{
-					wait = 0;
-					EnsureSpace(Math.Max(_socket.Available, 4096));
-					int n = _socket.Receive(_buffer, _end, _buffer.Length - _end, SocketFlags.None);
-					if (n == 0)
-					{
-						throw Fail(new NMSException("The broker at " + _endpoint + " closed the connection" + (_connected ? "." :
-							" during the STOMP handshake (is it the broker's STOMP port? OpenWire is usually 61616, STOMP 61613).")));
-					}
-					_end += n;
-					frames += ParseFrames();
-				}
-			}
-			catch (Exception ex) when (ex is SocketException || ex is ObjectDisposedException)
-			{
-				throw Fail(new NMSException("Lost the connection to the broker at " + _endpoint + ": " + ex.Message, ex));
-			}
-			return frames;
-		}
-
-		/// <summary>Says goodbye (waiting briefly for the broker to confirm, so earlier ACKs are processed) and closes.</summary>
 		public void Close()
 		{
-			if (_failure == null)
-			{
-				try
-				{
-					Request(new StompFrame("DISCONNECT"), 2000);
-				}
-				catch (NMSException)
-				{
-				}
-			}
-			Abort();
-		}
-
-		private void Abort()
-		{
-			Fail(new NMSException("The connection to the broker is closed."));
+			if (_closed) return;
+			foreach (var consumer in _consumers.Values) consumer.Closed = true;
 			try
 			{
-				_socket?.Close();
+				// waits for the receipt, so that the ACKs sent before are done
+				if (_failure == null) Request("DISCONNECT", "");
 			}
-			catch (Exception)
+			catch (IOException)
 			{
+			}
+			_closed = true;
+			_client.Close();
+		}
+
+		/// <summary>Sends a frame and waits for its RECEIPT (CONNECTED for CONNECT); an ERROR is thrown.</summary>
+		private void Request(string command, string body, params string[] headers)
+		{
+			lock (_requestLock)
+			{
+				ThrowIfFailed();
+				_answered.Reset();
+				_error = null;
+				_receipt = command == "CONNECT" ? null : "r" + ++_receipts;
+				Write(command, body, _receipt == null ? headers : headers.Concat(new[] { "receipt", _receipt }).ToArray());
+				if (!_answered.Wait(30000)) throw new IOException("The broker did not answer " + command + ".");
+				if (_error != null) throw new IOException("Broker error: " + _error);
+				ThrowIfFailed();
 			}
 		}
 
-		private Exception Fail(Exception failure)
+		private void Write(string command, string body, params string[] headers)
 		{
-			if (_failure == null)
-			{
-				_failure = failure;
-			}
-			foreach (var waiter in _receipts.Values)
-			{
-				waiter.Complete(_failure);
-			}
-			return failure;
+			var text = new StringBuilder(command).Append('\n');
+			for (int i = 0; i < headers.Length; i += 2)
+				text.Append(Escape(headers[i])).Append(':').Append(Escape(headers[i + 1])).Append('\n');
+			var bytes = Utf8.GetBytes(text.Append('\n').Append(body).Append('\0').ToString());
+			lock (_writeLock) _client.Client.Send(bytes);
 		}
 
-		private void EnsureSpace(int wanted)
+		private void Read()
 		{
-			if (_start > 0 && _buffer.Length - _end < wanted)
+			try
 			{
-				Buffer.BlockCopy(_buffer, _start, _buffer, 0, _end - _start);
-				_end -= _start;
-				_start = 0;
+				var socket = _client.Client;
+				while (!_closed)
+				{
+					if (socket.Poll(100000, SelectMode.SelectRead))
+					{
+						if (_length == _buffer.Length) Array.Resize(ref _buffer, _length * 2);
+						int n = socket.Receive(_buffer, _length, _buffer.Length - _length, SocketFlags.None);
+						if (n == 0) throw new IOException("The broker closed the connection.");
+						_length += n;
+						for (Frame frame; (frame = Parse()) != null;) Route(frame);
+					}
+					if (Started)
+						foreach (var consumer in _consumers.Values) consumer.Dispatch();
+				}
 			}
-			if (_buffer.Length - _end < wanted)
+			catch (Exception e)
 			{
-				Array.Resize(ref _buffer, Math.Max(_buffer.Length * 2, _end + wanted));
+				_failure = e;
+				_answered.Set();
 			}
 		}
 
-		private int ParseFrames()
+		private void Route(Frame frame)
 		{
-			int count = 0;
-			StompFrame frame;
-			while ((frame = ParseFrame()) != null)
+			if (frame.Command == "MESSAGE")
 			{
-				count++;
-				Route(frame);
+				if (_consumers.TryGetValue(frame["subscription"] ?? "", out var consumer) && !consumer.Closed)
+					consumer.Pending.Enqueue(new TextMessage { Text = frame.Body, NMSMessageId = frame["message-id"], AckId = frame["ack"] ?? frame["message-id"] });
 			}
-			if (_start == _end)
+			else if (frame.Command != "RECEIPT" || frame["receipt-id"] == _receipt)
 			{
-				_start = _end = 0;
+				if (frame.Command == "ERROR") _error = frame["message"] ?? frame.Body;
+				_answered.Set();
 			}
-			return count;
 		}
 
-		/// <summary>Takes one complete frame off the buffer, or returns null if it has not fully arrived.</summary>
-		private StompFrame ParseFrame()
+		/// <summary>Takes one whole frame off the buffer, or null while it has not all come.</summary>
+		private Frame Parse()
 		{
-			// End-of-line bytes between frames are heart-beats.
-			while (_start < _end && (_buffer[_start] == (byte)'\n' || _buffer[_start] == (byte)'\r'))
-			{
-				_start++;
-			}
-			if (_start == _end)
-			{
-				return null;
-			}
-			byte first = _buffer[_start];
-			if (first < (byte)'A' || first > (byte)'Z')
-			{
-				throw Fail(new NMSException("The endpoint " + _endpoint + " does not speak STOMP " +
-					"(is it the OpenWire port? point the address at the broker's STOMP connector)."));
-			}
-
+			int start = 0, end;
+			while (start < _length && (_buffer[start] == '\n' || _buffer[start] == '\r')) start++; // heart-beats
 			var lines = new List<string>();
-			int lineStart = _start;
-			int bodyStart = -1;
 			while (true)
 			{
-				int newline = Array.IndexOf(_buffer, (byte)'\n', lineStart, _end - lineStart);
-				if (newline < 0)
-				{
-					if (_end - _start > MaxHeaderBytes)
-					{
-						throw Fail(new NMSException("Protocol error: frame headers from " + _endpoint + " are too long."));
-					}
-					return null;
-				}
-				int lineEnd = newline > lineStart && _buffer[newline - 1] == (byte)'\r' ? newline - 1 : newline;
-				if (lineEnd == lineStart)
-				{
-					bodyStart = newline + 1;
-					break;
-				}
-				lines.Add(Utf8.GetString(_buffer, lineStart, lineEnd - lineStart));
-				lineStart = newline + 1;
+				int newline = Array.IndexOf(_buffer, (byte)'\n', start, _length - start);
+				if (newline < 0) return null;
+				var line = Utf8.GetString(_buffer, start, newline - start).TrimEnd('\r');
+				start = newline + 1;
+				if (line.Length == 0) break;
+				lines.Add(line);
 			}
-
-			var frame = new StompFrame(lines[0]);
-			bool unescape = Escaping && frame.Command != "CONNECTED";
-			for (int i = 1; i < lines.Count; i++)
+			var frame = new Frame { Command = lines[0] };
+			foreach (var line in lines.Skip(1))
 			{
-				var line = lines[i];
-				int colon = line.IndexOf(':');
-				var name = colon < 0 ? line : line.Substring(0, colon);
-				var value = colon < 0 ? "" : line.Substring(colon + 1);
-				if (unescape)
-				{
-					name = Unescape(name);
-					value = Unescape(value);
-				}
-				frame.Headers.Add(new KeyValuePair<string, string>(name, value));
+				var colon = line.IndexOf(':');
+				var name = Unescape(line.Substring(0, colon));
+				if (!frame.Headers.ContainsKey(name)) frame.Headers[name] = Unescape(line.Substring(colon + 1));
 			}
-
-			int bodyEnd;
-			var lengthHeader = frame["content-length"];
-			if (lengthHeader != null && int.TryParse(lengthHeader.Trim(), NumberStyles.None, CultureInfo.InvariantCulture, out var length))
+			if (frame["content-length"] is string length)
 			{
-				bodyEnd = bodyStart + length;
-				if (bodyEnd + 1 > _end)
-				{
-					return null;
-				}
-				if (_buffer[bodyEnd] != 0)
-				{
-					throw Fail(new NMSException("Protocol error: frame body from " + _endpoint + " is not NUL-terminated."));
-				}
+				if ((end = start + int.Parse(length)) >= _length) return null;
 			}
-			else
-			{
-				bodyEnd = Array.IndexOf(_buffer, (byte)0, bodyStart, _end - bodyStart);
-				if (bodyEnd < 0)
-				{
-					return null;
-				}
-			}
-			frame.Body = new byte[bodyEnd - bodyStart];
-			Buffer.BlockCopy(_buffer, bodyStart, frame.Body, 0, frame.Body.Length);
-			_start = bodyEnd + 1;
+			else if ((end = Array.IndexOf(_buffer, (byte)0, start, _length - start)) < 0) return null;
+			frame.Body = Utf8.GetString(_buffer, start, end - start);
+			_length -= end + 1;
+			Buffer.BlockCopy(_buffer, end + 1, _buffer, 0, _length);
 			return frame;
 		}
 
-		private void Route(StompFrame frame)
+		private static string Escape(string text) => text.Replace("\\", "\\\\").Replace("\n", "\\n").Replace("\r", "\\r").Replace(":", "\\c");
+
+		private static string Unescape(string text) => Regex.Replace(text, @"\\[\\ncr]", m => "\\\n:\r"["\\ncr".IndexOf(m.Value[1])].ToString());
+
+		private sealed class Frame
 		{
-			switch (frame.Command)
-			{
-				case "CONNECTED":
-					Version = frame["version"] ?? "1.0";
-					_connected = true;
-					break;
-				case "MESSAGE":
-					_onMessage(frame);
-					break;
-				case "RECEIPT":
-					var receiptId = frame["receipt-id"];
-					if (receiptId != null && _receipts.TryGetValue(receiptId, out var waiter))
-					{
-						waiter.Complete(null);
-					}
-					break;
-				case "ERROR":
-					var error = ErrorOf(frame);
-					var errorReceipt = frame["receipt-id"];
-					if (errorReceipt != null && _receipts.TryGetValue(errorReceipt, out var failed))
-					{
-						failed.Complete(error);
-					}
-					else
-					{
-						// An ERROR not tied to a request ends the connection (the broker closes it).
-						throw Fail(error);
-					}
-					break;
-			}
+			public string Command, Body;
+			public readonly Dictionary<string, string> Headers = new Dictionary<string, string>();
+
+			public string this[string name] => Headers.TryGetValue(name, out var value) ? value : null;
+		}
+	}
+
+	internal sealed class Producer : IMessageProducer
+	{
+		private readonly Session _session;
+		private readonly string _queue;
+
+		public Producer(Session session, string queue)
+		{
+			_session = session;
+			_queue = queue;
 		}
 
-		private static NMSException ErrorOf(StompFrame frame)
+		public ITextMessage CreateTextMessage(string text) => new TextMessage { Text = text };
+
+		public void Send(IMessage message) => _session.Send(_queue, (TextMessage)message);
+
+		public void Close()
 		{
-			// The "message" header is the short text; the body often carries details (for ActiveMQ a stack trace,
-			// whose first line is the exception).
-			var message = frame["message"];
-			var body = Utf8.GetString(frame.Body).Trim('\0', '\r', '\n', ' ');
-			int newline = body.IndexOf('\n');
-			var firstLine = (newline < 0 ? body : body.Substring(0, newline)).Trim();
-			string text;
-			if (string.IsNullOrEmpty(message))
-			{
-				text = firstLine;
-			}
-			else if (string.IsNullOrEmpty(firstLine) || firstLine == message)
-			{
-				text = message;
-			}
-			else
-			{
-				text = message + " (" + firstLine + ")";
-			}
-			return new NMSException("Broker error: " + (string.IsNullOrEmpty(text) ? "(no message)" : text));
+		}
+	}
+
+	internal sealed class Consumer : IMessageConsumer
+	{
+		private readonly Session _session;
+		private readonly string _id;
+		public readonly ConcurrentQueue<TextMessage> Pending = new ConcurrentQueue<TextMessage>();
+		public volatile bool Closed;
+
+		public Consumer(Session session, string id)
+		{
+			_session = session;
+			_id = id;
 		}
 
-		private byte[] Encode(StompFrame frame)
+		public event MessageListener Listener;
+
+		public IMessage ReceiveNoWait()
 		{
-			bool escape = Escaping && frame.Command != "CONNECT";
-			var head = new StringBuilder();
-			head.Append(frame.Command).Append('\n');
-			foreach (var header in frame.Headers)
-			{
-				head.Append(escape ? Escape(header.Key) : header.Key).Append(':')
-					.Append(escape ? Escape(header.Value) : header.Value).Append('\n');
-			}
-			head.Append('\n');
-			var headBytes = Utf8.GetBytes(head.ToString());
-			var bytes = new byte[headBytes.Length + frame.Body.Length + 1];
-			Buffer.BlockCopy(headBytes, 0, bytes, 0, headBytes.Length);
-			Buffer.BlockCopy(frame.Body, 0, bytes, headBytes.Length, frame.Body.Length);
-			return bytes;
+			if (Closed) return null;
+			_session.ThrowIfFailed();
+			if (!_session.Started || !Pending.TryDequeue(out var message)) return null;
+			_session.Ack(message);
+			return message;
 		}
 
-		private string Escape(string text)
+		public void Dispatch()
 		{
-			if (text.IndexOfAny(new[] { '\\', '\n', '\r', ':' }) < 0)
+			for (MessageListener listener; !Closed && (listener = Listener) != null && Pending.TryDequeue(out var message);)
 			{
-				return text;
-			}
-			var sb = new StringBuilder(text.Length + 8);
-			foreach (var c in text)
-			{
-				switch (c)
+				try
 				{
-					case '\\': sb.Append("\\\\"); break;
-					case '\n': sb.Append("\\n"); break;
-					case ':': sb.Append("\\c"); break;
-					case '\r':
-						sb.Append(Version == "1.1" ? "\r" : "\\r");
-						break;
-					default: sb.Append(c); break;
+					listener(message);
 				}
+				catch (Exception e)
+				{
+					Console.Error.WriteLine("NMS: a message listener failed: " + e);
+				}
+				_session.Ack(message);
 			}
-			return sb.ToString();
 		}
 
-		private static string Unescape(string text)
+		public void Close()
 		{
-			if (text.IndexOf('\\') < 0)
-			{
-				return text;
-			}
-			var sb = new StringBuilder(text.Length);
-			for (int i = 0; i < text.Length; i++)
-			{
-				var c = text[i];
-				if (c != '\\' || i + 1 == text.Length)
-				{
-					sb.Append(c);
-					continue;
-				}
-				var next = text[++i];
-				switch (next)
-				{
-					case '\\': sb.Append('\\'); break;
-					case 'n': sb.Append('\n'); break;
-					case 'r': sb.Append('\r'); break;
-					case 'c': sb.Append(':'); break;
-					default: sb.Append('\\').Append(next); break;
-				}
-			}
-			return sb.ToString();
+			if (Closed) return;
+			Closed = true;
+			_session.Unsubscribe(_id);
 		}
+	}
 
-		private sealed class ReceiptWaiter
-		{
-			public readonly ManualResetEventSlim Done = new ManualResetEventSlim(false);
-			public volatile Exception Error;
+	internal sealed class TextMessage : ITextMessage
+	{
+		public string Text { get; set; }
 
-			public void Complete(Exception error)
-			{
-				if (!Done.IsSet)
-				{
-					Error = error;
-					Done.Set();
-				}
-			}
-		}
+		public IPrimitiveMap Properties { get; } = new PrimitiveMap();
+
+		public string NMSMessageId { get; set; }
+
+		public string AckId;
+	}
+
+	internal sealed class PrimitiveMap : Dictionary<string, object>, IPrimitiveMap
+	{
 	}
 }

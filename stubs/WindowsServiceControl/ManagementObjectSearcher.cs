@@ -1,6 +1,6 @@
 // Stand-in for System.Management (WMI; Mono throws NotImplementedException on Linux), written for
 // IXREMEX from its callers: "select * from Win32_Processor" answers one object per processor model
-// of this machine, its "Name" read from /proc/cpuinfo.
+// of this machine, its "Name" read from /proc/cpuinfo (or lscpu).
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -40,6 +40,17 @@ namespace System.Management
 
     public class ManagementObjectSearcher
     {
+        /// <summary>
+        /// Processors whose /proc/cpuinfo names no model (ARM) are named by lscpu.
+        /// </summary>
+        private static string LscpuModelName()
+        {
+            var lscpu = Diagnostics.Process.Start(new Diagnostics.ProcessStartInfo("lscpu") { UseShellExecute = false, RedirectStandardOutput = true });
+            var line = lscpu.StandardOutput.ReadToEnd().Split('\n').FirstOrDefault(x => x.StartsWith("Model name:"));
+            lscpu.WaitForExit();
+            return line == null ? "unknown" : line.Substring(line.IndexOf(':') + 1);
+        }
+
         private readonly string _query;
 
         public ManagementObjectSearcher(string queryString)
@@ -57,7 +68,7 @@ namespace System.Management
                 .Where(line => line.StartsWith("model name"))
                 .Select(line => line.Substring(line.IndexOf(':') + 1))
                 .Distinct()
-                .DefaultIfEmpty(Environment.GetEnvironmentVariable("PROCESSOR_IDENTIFIER") ?? "unknown");
+                .DefaultIfEmpty(LscpuModelName());
             return new ManagementObjectCollection(names
                 .Select(name => new ManagementObject(new Dictionary<string, object> { { "Name", name } }))
                 .ToList());

@@ -403,7 +403,7 @@ namespace IXREMEX.ReportService.Core
         {
             List<CommandDataContract> result = new List<CommandDataContract>();
 
-            var commands = this._serviceRepository.GetCommands();
+            var commands = this._serviceRepository.GetCommands(serviceInstanceId);
 
             foreach (var command in commands)
             {

@@ -270,7 +270,7 @@ namespace IXREMEX.ReportService.DataEntities.Repositories
                     RegisteredServiceInstance registeredServiceInstance = null;
                     return session.QueryOver<Command>()
                         .JoinAlias(x => x.RegisteredServiceInstance, () => registeredServiceInstance, JoinType.LeftOuterJoin)
-                        .Where(x => x.RegisteredServiceInstance.ServiceInstanceId == serviceInstanceId).List();
+                        .Where(() => registeredServiceInstance.ServiceInstanceId == serviceInstanceId).List();
                 }
         }
 
