@@ -151,7 +151,10 @@ namespace Apache.NMS.ActiveMQ
 			if (frame.Command == "MESSAGE")
 			{
 				if (_consumers.TryGetValue(frame["subscription"] ?? "", out var consumer) && !consumer.Closed)
-					consumer.Pending.Enqueue(new TextMessage { Text = frame.Body, NMSMessageId = frame["message-id"], AckId = frame["ack"] ?? frame["message-id"] });
+					consumer.Pending.Enqueue(new TextMessage
+					{
+						Text = frame.Body, NMSMessageId = frame["message-id"], AckId = frame["ack"] ?? frame["message-id"],
+					});
 			}
 			else if (frame.Command != "RECEIPT" || frame["receipt-id"] == _receipt)
 			{

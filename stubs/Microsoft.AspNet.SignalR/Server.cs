@@ -7,6 +7,7 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
@@ -89,7 +90,8 @@ namespace Microsoft.AspNet.SignalR
         private void Serve(Request request, NameValueCollection p)
         {
             var id = p["connectionToken"];
-            var hubs = new HashSet<string>(JArray.Parse(p["connectionData"] ?? "[]").Select(h => (string)(h["name"] ?? h["Name"])), StringComparer.OrdinalIgnoreCase);
+            var hubs = new HashSet<string>(JArray.Parse(p["connectionData"] ?? "[]").Select(h => (string)(h["name"] ?? h["Name"])),
+                StringComparer.OrdinalIgnoreCase);
             switch (_command)
             {
                 case "negotiate":
@@ -146,7 +148,8 @@ namespace Microsoft.AspNet.SignalR
                 var hub = SignalRModule.Hubs[(string)call["H"]];
                 var method = hub.GetMethods().First(m => m.DeclaringType != typeof(object) && m.GetParameters().Length == args.Count
                     && string.Equals(m.Name, (string)call["M"], StringComparison.OrdinalIgnoreCase));
-                result = method.Invoke(Activator.CreateInstance(hub), method.GetParameters().Select((q, i) => args[i].ToObject(q.ParameterType)).ToArray());
+                var values = method.GetParameters().Select((q, i) => args[i].ToObject(q.ParameterType)).ToArray();
+                result = method.Invoke(Activator.CreateInstance(hub), values);
             }
             catch (Exception e)
             {
@@ -170,9 +173,13 @@ namespace Microsoft.AspNet.SignalR
         {
             _context = context;
             Completion = new TaskCompletionSource<object>(state);
+            var query = context.Request.Unvalidated.QueryString;
             // read by hand: the .NET client posts its fields with no Content-Type, which Request.Form ignores
-            using (var reader = new StreamReader(context.Request.InputStream)) Params = HttpUtility.ParseQueryString(reader.ReadToEnd());
-            Params.Add(context.Request.Unvalidated.QueryString);
+            var input = context.Request.InputStream;
+            if (input.CanSeek) input.Position = 0;
+            using (var reader = new StreamReader(input, Encoding.UTF8, false, 4096, true))
+                Params = HttpUtility.ParseQueryString(reader.ReadToEnd());
+            Params.Add(query);
         }
 
         public void End(string body, int status = 200)
