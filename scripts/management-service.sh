@@ -3,7 +3,8 @@
 # SOAP: http://127.0.0.1:8701/ManagementService  REST: http://127.0.0.1:8702/ClientService
 set -euo pipefail
 cd "$(dirname "$0")/.."
-pidfile=/tmp/ixremex-management-service.pid
+pidfile="$PWD/run/management-service.pid"
+mkdir -p run
 case "${1:-start}" in
   start)
     bash scripts/db.sh
