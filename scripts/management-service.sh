@@ -3,6 +3,7 @@
 # SOAP: http://127.0.0.1:8701/ManagementService  REST: http://127.0.0.1:8702/ClientService
 set -euo pipefail
 cd "$(dirname "$0")/.."
+. scripts/ports.sh
 pidfile="$PWD/run/management-service.pid"
 mkdir -p run
 case "${1:-start}" in
@@ -12,10 +13,7 @@ case "${1:-start}" in
     cd 003_part/src/bin/Debug
     nohup mono IXREMEX.ManagementService.exe > management-service.log 2>&1 < /dev/null &
     echo $! > $pidfile
-    for i in $(seq 1 60); do
-      (exec 3<>/dev/tcp/127.0.0.1/8702) 2>/dev/null && exit 0
-      sleep 1
-    done
+    wait_ports 8702 && exit 0
     echo "management service did not start, see 003_part/src/bin/Debug/management-service.log" >&2
     exit 1 ;;
   stop)

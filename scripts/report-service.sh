@@ -4,6 +4,7 @@
 #   scripts/report-service.sh start|stop
 set -euo pipefail
 cd "$(dirname "$0")/.."
+. scripts/ports.sh
 dir="$PWD/007_LorbeviaReportService/src/Lorbevia.ReportService/bin/Debug"
 lock="$PWD/run/report-service.lock"
 running() { [ -s "$lock" ] && kill -0 "$(cat "$lock")" 2>/dev/null; }
@@ -13,10 +14,7 @@ case "${1:-}" in
     bash scripts/db.sh
     mkdir -p run
     mono-service -l:"$lock" -d:"$dir" "$dir/IXREMEX.ReportService.exe"
-    for _ in $(seq 1 60); do
-      (exec 3<>/dev/tcp/127.0.0.1/8703) 2>/dev/null && exit 0
-      sleep 1
-    done
+    wait_ports 8703 && exit 0
     echo "report service did not open port 8703 (errors go to syslog)" >&2
     exit 1 ;;
   stop)

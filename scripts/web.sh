@@ -7,7 +7,7 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 site="$PWD/011_IXREMEXWebClient/src"
 run="$PWD/run/web"
-port_open() { (exec 3<>/dev/tcp/127.0.0.1/$1) 2>/dev/null; }
+. scripts/ports.sh
 
 stop() {
   for name in nginx fastcgi; do
@@ -56,10 +56,7 @@ EOF
   nohup fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:9000 > "$run/fastcgi.log" 2>&1 < /dev/null &
   echo $! > "$run/fastcgi.pid"
   nginx -p "$run" -c "$run/nginx.conf"
-  for _ in $(seq 1 60); do
-    port_open 9000 && port_open 8080 && { echo "web client: http://127.0.0.1:8080/"; exit 0; }
-    sleep 1
-  done
+  wait_ports 9000 8080 && { echo "web client: http://127.0.0.1:8080/"; exit 0; }
   echo "web.sh: the web client did not start, see $run" >&2
   stop
   exit 1
