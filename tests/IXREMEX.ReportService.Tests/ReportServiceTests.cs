@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Runtime.Serialization.Json;
 using System.Text;
+using Castle.MicroKernel.Registration;
 using IXREMEX.ManagementService.Contracts.DataContracts;
 using IXREMEX.ManagementService.Contracts.DataContracts.Alarms;
 using IXREMEX.ReportService.Contracts.DataContracts;
@@ -12,6 +13,7 @@ using IXREMEX.ReportService.Contracts.Services;
 using IXREMEX.ReportService.Core;
 using IXREMEX.ReportService.Core.Client;
 using IXREMEX.ReportService.Core.Jobs;
+using IXREMEX.ReportService.CustomMetricBase;
 using IXREMEX.ReportService.DataEntities.Entities;
 using IXREMEX.ReportService.DataEntities.Repositories;
 using Quartz;
@@ -89,16 +91,37 @@ namespace IXREMEX.ReportService.Tests
             return Enumerable.Range(0, count).Select(i => (MetricDataContract)new NumericMetricDataContract { Date = DateTime.UtcNow, TypeContract = MetricDataTypeContract.Cpu, Value = i }).ToList();
         }
 
+        /// <summary>A plug-in's custom metric that keeps the dates it is given.</summary>
+        public class DateRecordingMetric : CustomMetric
+        {
+            public readonly List<Tuple<DateTime, DateTime>> Calls = new List<Tuple<DateTime, DateTime>>();
+
+            public override string Name => "dates";
+
+            public override string UniqueIndentifier => "report-test-dates";
+
+            public override double? GetSample(DateTime actualDate, DateTime lastRunDate)
+            {
+                Calls.Add(Tuple.Create(actualDate, lastRunDate));
+                return null;
+            }
+        }
+
         [Fact]
         public void MonitoringJob_ForwardsBasicAndCustomSamplesOfEveryInstanceOfTheStartedService()
         {
             var id = Register();
             Assert.True(_report.IsInstanceAssociated(id));
             Assert.True(_report.IsCustomMetricRegistered(Example));
+            var dates = new DateRecordingMetric();
+            Container.Instance.Register(Component.For<CustomMetric>().Instance(dates));
             for (var i = 0; i < 3; i++)
             {
                 Run<MonitoringJob>(); // 3 x 9 samples of this instance alone pass minLogsCountBeforeSend (20)
             }
+            // each run gives its own date and the date of the run before
+            Assert.Equal(3, dates.Calls.Count);
+            Assert.All(dates.Calls.Skip(1).Zip(dates.Calls, (call, before) => call.Item2 == before.Item1 && call.Item1 > call.Item2), Assert.True);
             var types = Rest<List<MeasuredMetricDataContract>>("/serviceinstancemetric?serviceInstanceId=" + id).Select(x => x.TypeContract);
             var expected = Enumerable.Range(0, 8).Cast<MetricDataTypeContract>().Concat(new[] { MetricDataTypeContract.Custom });
             Assert.Superset(new HashSet<MetricDataTypeContract>(expected), new HashSet<MetricDataTypeContract>(types));

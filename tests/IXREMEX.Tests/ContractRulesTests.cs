@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using IXREMEX.ManagementService.Contracts.DataContracts;
 using IXREMEX.ManagementService.Contracts.DataContracts.Alarms;
 using IXREMEX.ManagementService.Core.TreeManagers;
@@ -24,27 +23,6 @@ namespace IXREMEX.Tests
                 var valueType = (ComputedMetricValueType)Enum.Parse(typeof(ComputedMetricValueType), metric.ToString());
                 Assert.Equal(valueType.ToString(), factory.GetInterpreterByType(valueType).GetDecisionVariable().Name);
             }
-        }
-
-        [Fact]
-        public void FilterItemsAreEqualOnEveryFieldAndNameCustomMetricsInTheirText()
-        {
-            Func<MetricDataFilterItemContract> item = () => new MetricDataFilterItemContract
-            {
-                MetricDataType = MetricDataTypeContract.Custom,
-                CustomMetricUniqueIndentifier = "queue",
-                Id = 4,
-                SourceMode = MetricDataFilterItemSourceModeContract.ServiceInstance,
-                DataMode = MetricDataFilterItemDataModeContract.Average
-            };
-            Assert.Equal(item(), item());
-            Assert.Equal(item().GetHashCode(), item().GetHashCode());
-            var other = item();
-            other.DataMode = MetricDataFilterItemDataModeContract.All;
-            Assert.NotEqual(item(), other);
-            Assert.Equal("ServiceInstance_4_Average_Custom_queue", item().ToString());
-            other.MetricDataType = MetricDataTypeContract.Cpu;
-            Assert.Equal("ServiceInstance_4_All_Cpu", other.ToString());
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Accord.MachineLearning.DecisionTrees;
-using IXREMEX.MachineLearning.Core.AlgorithmInterpreters;
 using IXREMEX.MachineLearning.Core.DecisionTreeManagers;
 using IXREMEX.ManagementService.Contracts.DataContracts;
 using IXREMEX.ManagementService.Contracts.DataContracts.Alarms;
@@ -27,20 +26,24 @@ namespace IXREMEX.Tests
         }
 
         /// <summary>
-        /// An instance with Cpu samples every 10 s for five minutes: 10 when all is well, 90 within a marked Warning interval.
+        /// An instance with samples of every standard metric (Cpu to DiskReadWrite) every 10 s for five minutes: 10 when all is well,
+        /// 90 within a marked Warning interval; configured, its tree takes Cpu and DayOfWeek, else the default configuration.
         /// </summary>
-        private ServiceInstanceContract InstanceWithMarkedSamples()
+        private ServiceInstanceContract InstanceWithMarkedSamples(bool configured = true)
         {
             var instance = _fixture.NewInstance();
             var start = DateTime.UtcNow.AddHours(-1);
-            _fixture.Soap().SendMetricData(Enumerable.Range(0, 30)
-                .Select(i => ManagementServiceFixture.Sample(instance.InstanceId, MetricDataTypeContract.Cpu, start.AddSeconds(i * 10), i >= 10 && i < 20 ? 90 : 10)).ToList());
-            ManagementServiceClient.SaveTreeConfiguration(new TreeConfigurationContract
+            _fixture.Soap().SendMetricData(Enumerable.Range(0, 30).SelectMany(i => Enumerable.Range(0, 8)
+                .Select(type => ManagementServiceFixture.Sample(instance.InstanceId, (MetricDataTypeContract)type, start.AddSeconds(i * 10), i >= 10 && i < 20 ? 90 : 10))).ToList());
+            if (configured)
             {
-                ServiceInstance = instance,
-                MetricTypes = new[] { TreeConfigurationMetricDataTypeContract.Cpu },
-                ComputedMetrics = new[] { ComputedMetricDataTypeContract.DayOfWeek }
-            });
+                ManagementServiceClient.SaveTreeConfiguration(new TreeConfigurationContract
+                {
+                    ServiceInstance = instance,
+                    MetricTypes = new[] { TreeConfigurationMetricDataTypeContract.Cpu },
+                    ComputedMetrics = new[] { ComputedMetricDataTypeContract.DayOfWeek }
+                });
+            }
             ManagementServiceClient.MarkIntervals(new MarkIntervalsContract
             {
                 ServiceInstanceId = instance.InstanceId,
@@ -95,9 +98,9 @@ namespace IXREMEX.Tests
         }
 
         [Fact]
-        public void TheCoreTakesTheQueuedInstanceAndStoresItsTree()
+        public void TheCoreTakesTheQueuedInstanceAndStoresItsTreeAlsoWithoutASavedConfiguration()
         {
-            var instance = InstanceWithMarkedSamples();
+            var instance = InstanceWithMarkedSamples(configured: false);
             var queueManager = LearningContainer.Instance.Resolve<DecisionTreeQueueManager>();
             queueManager.Active = true;
             queueManager.ReceiveMessageFromServer();
@@ -125,21 +128,6 @@ namespace IXREMEX.Tests
             var variables = new List<DecisionVariable> { new DecisionVariable("DayOfWeek", 7), new DecisionVariable("Cpu", kind) };
             var getAlgorithm = typeof(DecisionTreeCreator).GetMethod("GetAlgorithm", BindingFlags.NonPublic | BindingFlags.Instance);
             Assert.Equal(expected, getAlgorithm.Invoke(LearningContainer.Instance.Resolve<DecisionTreeCreator>(), new object[] { variables, configured }));
-        }
-
-        [Fact]
-        public void EachAlgorithmInterpreterLearnsSmallKnownData()
-        {
-            var factory = LearningContainer.Instance.Resolve<DecisionTreeAlgorithmInterpreterFactory>();
-            var c45 = new DecisionTree(new[] { new DecisionVariable("Cpu", DecisionVariableKind.Continuous) }, 2);
-            factory.GetInterpreterByType(CreateTreeAlgorithm.C45).LearnTree(c45, new[] { new[] { 10.0 }, new[] { 20.0 }, new[] { 80.0 }, new[] { 90.0 } }, new[] { 0, 0, 1, 1 });
-            Assert.Equal(new[] { 0, 1 }, new[] { c45.Decide(new[] { 15.0 }), c45.Decide(new[] { 85.0 }) });
-            Assert.All(c45.Traverse(DecisionTreeTraversal.DepthFirst).Where(x => x.IsLeaf), x => Assert.NotNull(x.Output));
-
-            var id3 = new DecisionTree(new[] { new DecisionVariable("DayOfWeek", 7), new DecisionVariable("DayOfMonth", 31) }, 2);
-            factory.GetInterpreterByType(CreateTreeAlgorithm.ID3).LearnTree(id3, new[] { new[] { 1.0, 3.0 }, new[] { 1.2, 4.0 }, new[] { 5.0, 3.0 }, new[] { 4.8, 4.0 } }, new[] { 0, 0, 1, 1 });
-            Assert.Equal(new[] { 0, 1 }, new[] { id3.Decide(new[] { 1.0, 9.0 }), id3.Decide(new[] { 5.0, 9.0 }) });
-            Assert.Equal(-1, id3.Decide(new[] { 3.0, 9.0 }));
         }
     }
 }

@@ -1,14 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using IXREMEX.ManagementService;
 using IXREMEX.ManagementService.Contracts.DataContracts;
 using IXREMEX.ManagementService.Contracts.DataContracts.Alarms;
 using IXREMEX.ManagementService.Contracts.Services;
 using IXREMEX.ManagementService.Core;
-using IXREMEX.ManagementService.Core.DataManagers;
 using IXREMEX.ManagementService.Core.Jobs;
 using IXREMEX.ManagementService.Core.QueueManagers;
 using IXREMEX.WebClient.Communication;
+using Quartz;
+using Quartz.Impl.Triggers;
+using Quartz.Spi;
 using Xunit;
 using Container = IXREMEX.ManagementService.Container;
 
@@ -206,16 +209,19 @@ namespace IXREMEX.Tests
         public void DailyJobMovesOldSamplesToBlobsAndAQueryReachingBackRestoresThem()
         {
             var instance = _fixture.NewInstance();
-            var old = DateTime.UtcNow.AddMonths(-5);
-            _soap.SendMetricData(new List<ServiceInstanceMetricDataContract> { ManagementServiceFixture.Sample(instance.InstanceId, MetricDataTypeContract.Cpu, old, 42) });
-            new MoveMeasuredDataToBlobJob(Container.Instance.Resolve<BackupMetricsDataManager>()).Execute(null).Wait();
+            var old = DateTime.UtcNow.AddMonths(-7);
+            // three months in a row: the middle one lies wholly inside the range asked below
+            _soap.SendMetricData(Enumerable.Range(0, 3).Select(i => ManagementServiceFixture.Sample(instance.InstanceId, MetricDataTypeContract.Cpu, old.AddMonths(i), 40 + i)).ToList());
+            var now = DateTimeOffset.UtcNow;
+            var bundle = new TriggerFiredBundle(JobBuilder.Create<MoveMeasuredDataToBlobJob>().Build(), new SimpleTriggerImpl("test"), null, false, now, now, null, null);
+            new CastleJobFactory().NewJob(bundle, null).Execute(null).Wait();
 
             var serviceManager = Container.Instance.Resolve<ServiceManager>();
             var filter = Filter(instance.InstanceId, MetricDataTypeContract.Cpu, MetricDataFilterItemDataModeContract.All, null);
             Assert.Empty(serviceManager.GetMetricSamples(filter).Single().MetricDataContracts);
             filter.DateFrom = old.AddDays(-1);
-            filter.DateTo = DateTime.UtcNow;
-            Assert.Equal(42, ((NumericMetricDataContract)serviceManager.GetMetricSamples(filter).Single().MetricDataContracts.Single()).Value);
+            filter.DateTo = old.AddMonths(2).AddDays(1);
+            Assert.Equal(new double?[] { 40, 41, 42 }, serviceManager.GetMetricSamples(filter).Single().MetricDataContracts.Cast<NumericMetricDataContract>().Select(x => x.Value).OrderBy(x => x));
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using IXREMEX.ManagementService.Contracts.DataContracts;
 using IXREMEX.ManagementService.Contracts.Services;
+using IXREMEX.WebClient.Communication;
 using Microsoft.AspNet.SignalR.Client;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -120,6 +121,8 @@ namespace IXREMEX.Tests
             var name = "pages" + Guid.NewGuid().ToString("N");
             var (service, instances) = NewInstances(name, Running);
             Send(instances[0], MetricDataTypeContract.Cpu, 1);
+            ManagementServiceClient.CreateService(new ServiceContract { Name = "" }); // the REST API takes an empty name
+            Assert.Contains("(no name)", Get("/Web/NavigationBar"));
             Assert.Contains(name, Get("/Web/NavigationBar"));
             Assert.Contains(name, Get("/"));
             Assert.Contains(name, Get("/Web/Service"));

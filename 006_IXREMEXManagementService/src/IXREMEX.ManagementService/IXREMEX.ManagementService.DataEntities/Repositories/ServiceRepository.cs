@@ -317,7 +317,7 @@ namespace IXREMEX.ManagementService.DataEntities.Repositories
                     backupDays = session.QueryOver<MetricsDataSamplesBackupRecord>()
                         .Where(x =>  x.DateFrom <= fromDate  && fromDate <= x.DateTo ||
                                                 x.DateFrom <= toDate && toDate <= x.DateTo ||
-                                                x.DateFrom >= fromDate && x.DateTo >= toDate)
+                                                x.DateFrom >= fromDate && x.DateTo <= toDate)
                         .List();
                 }
                 else
@@ -406,7 +406,7 @@ namespace IXREMEX.ManagementService.DataEntities.Repositories
                 if (treeConfiguration == null)
                 {
                     var metricTypes = session.QueryOver<MetricType>()
-                        .Where(x => x.ValueType < MetricValueType.Custom)
+                        .Where(x => x.ValueType < MetricValueType.ResponseTime)
                         .List();
 
                     var computedMetrics = session.QueryOver<ComputedMetric>().List();

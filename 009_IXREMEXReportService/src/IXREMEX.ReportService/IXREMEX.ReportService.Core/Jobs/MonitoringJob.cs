@@ -27,7 +27,7 @@ namespace IXREMEX.ReportService.Core.Jobs
 
         private readonly ServiceManager _serviceManager;
 
-        private DateTime _lastRunDate = DateTime.UtcNow;
+        private static DateTime _lastRunDate = DateTime.UtcNow;
 
         #endregion
 
@@ -58,7 +58,7 @@ namespace IXREMEX.ReportService.Core.Jobs
 
             foreach (CustomMetric customMetric in _customMetrics)
             {
-                double? sample = customMetric.GetSample(_lastRunDate, now);
+                double? sample = customMetric.GetSample(now, _lastRunDate);
                 if (sample != null)
                 {
                     metricsDataContracts.Add(
