@@ -56,8 +56,7 @@ namespace IXREMEX.ManagementService
 
         public Boolean ChangeServiceInstanceStatus(ServiceInstanceStatusChangeOperationDataContract statusChange)
         {
-            _serviceManager.ChangeServiceInstanceStatus(statusChange);
-            return true;
+            return _serviceManager.ChangeServiceInstanceStatus(statusChange);
         }
 
         public List<MeasuredMetricDataContract> GetServiceInstanceMetrics(Int32 serviceInstanceId)

@@ -1,5 +1,6 @@
 // Stand-in for Topshelf, written for IXREMEX from its callers: a console host that constructs and starts
-// the service, waits for Ctrl+C or SIGTERM (Mono.Posix, loaded at run time), then stops it.
+// the service; Ctrl+C or SIGTERM (Mono.Posix, loaded at run time) stops it, also while it is starting,
+// and the host returns once both have returned.
 using System;
 using System.Reflection;
 using System.Threading;
@@ -33,9 +34,9 @@ namespace Topshelf
 			Run = () =>
 			{
 				var instance = service.Construct(new HostSettings());
+				var stopped = HostFactory.OnStop(() => service.Stop(instance));
 				service.Start(instance);
-				HostFactory.WaitForStop();
-				service.Stop(instance);
+				stopped.WaitOne();
 			};
 		}
 
@@ -61,13 +62,22 @@ namespace Topshelf
 			host.Run();
 		}
 
-		internal static void WaitForStop()
+		internal static WaitHandle OnStop(Action stopService)
 		{
 			var stop = new ManualResetEvent(false);
+			var stopping = 0;
+			Action onSignal = () =>
+			{
+				if (Interlocked.Exchange(ref stopping, 1) == 0)
+				{
+					stopService();
+					stop.Set();
+				}
+			};
 			Console.CancelKeyPress += (sender, e) =>
 			{
 				e.Cancel = true;
-				stop.Set();
+				onSignal();
 			};
 			try
 			{
@@ -77,14 +87,14 @@ namespace Topshelf
 				new Thread(() =>
 				{
 					signal.WaitOne();
-					stop.Set();
+					onSignal();
 				}) { IsBackground = true }.Start();
 			}
 			catch (Exception e)
 			{
 				Console.Error.WriteLine("Topshelf: SIGTERM does not stop the service (" + e.Message + ").");
 			}
-			stop.WaitOne();
+			return stop;
 		}
 	}
 }

@@ -23,7 +23,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> _objects;
 
@@ -36,9 +36,13 @@ namespace System.Management
         {
             return _objects.GetEnumerator();
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         /// <summary>
         /// Processors whose /proc/cpuinfo names no model (ARM) are named by lscpu.
@@ -72,6 +76,10 @@ namespace System.Management
             return new ManagementObjectCollection(names
                 .Select(name => new ManagementObject(new Dictionary<string, object> { { "Name", name } }))
                 .ToList());
+        }
+
+        public void Dispose()
+        {
         }
     }
 }

@@ -207,6 +207,8 @@ namespace IXREMEX.ReportService.Tests
             var metric = Assert.Single(new CustomMetricLoader(new[] { "IXREMEX.ReportService.CustomMetricExample.dll", "missing.dll" }).LoadCustomMetrics());
             Assert.Equal(Example, metric.UniqueIndentifier);
             Assert.True(metric.GetSample(DateTime.UtcNow, DateTime.UtcNow) >= 0);
+            // a plug-in that exports other public types beside its metric
+            Assert.Equal("report-test-dates", Assert.Single(new CustomMetricLoader(new[] { "IXREMEX.ReportService.Tests.dll" }).LoadCustomMetrics()).UniqueIndentifier);
         }
     }
 }

@@ -80,6 +80,7 @@ namespace IXREMEX.Tests
             Assert.Equal("Warning", high.OutputName);
             Assert.Equal("Ok", root.Branches.Single(x => x.Comparison == ComparisonKindEntity.LessThanOrEqual).OutputName);
             Assert.Equal(TreeAlgorithmContract.C45Learning, root.Tree.Configuration.Algorithm);
+            Assert.Equal(LearningContainer.Instance.Resolve<ServiceRepository>().GetLastTree(instance.InstanceId).Id, root.Tree.Id);
         }
 
         [Fact]
@@ -103,7 +104,7 @@ namespace IXREMEX.Tests
             var instance = InstanceWithMarkedSamples(configured: false);
             var queueManager = LearningContainer.Instance.Resolve<DecisionTreeQueueManager>();
             queueManager.Active = true;
-            queueManager.ReceiveMessageFromServer();
+            var run = queueManager.ReceiveMessageFromServer();
             try
             {
                 Assert.True(ManagementServiceClient.SendMessageToClient(new CreateTreeContract { ServiceInstanceId = instance.InstanceId }));
@@ -116,6 +117,7 @@ namespace IXREMEX.Tests
             finally
             {
                 queueManager.Active = false;
+                Assert.True(run.Wait(10000));
             }
         }
 

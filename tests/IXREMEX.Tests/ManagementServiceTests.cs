@@ -55,6 +55,7 @@ namespace IXREMEX.Tests
             Assert.Equal("registered", ManagementServiceClient.GetService(instance.ServiceId).Name);
             Assert.Contains(ManagementServiceClient.GetServices(), x => x.Id == instance.ServiceId);
             Assert.Null(ManagementServiceClient.GetServiceInstance(int.MaxValue));
+            Assert.Null(ManagementServiceClient.GetHardwareConfiguration(int.MaxValue));
         }
 
         [Fact]
@@ -71,6 +72,7 @@ namespace IXREMEX.Tests
                 ManagementServiceFixture.Sample(instance.InstanceId, MetricDataTypeContract.Cpu, date, 10),
                 ManagementServiceFixture.Sample(instance.InstanceId, MetricDataTypeContract.Cpu, date, 30),
                 ManagementServiceFixture.Sample(instance.InstanceId, MetricDataTypeContract.Custom, date, 5, custom),
+                new ServiceInstanceMetricDataContract { ServiceInstanceId = instance.InstanceId, MetricData = new NumericMetricDataContract { Date = date, TypeContract = MetricDataTypeContract.Cpu } },
                 new ServiceInstanceMetricDataContract { ServiceInstanceId = instance.InstanceId, MetricData = new LogMetricDataContract { Date = date, TypeContract = MetricDataTypeContract.Log, Message = "disk full", LogLevelType = LogLevelTypeContract.Error } },
                 ManagementServiceFixture.Sample(int.MaxValue, MetricDataTypeContract.Cpu, date, 1)
             });
@@ -99,6 +101,7 @@ namespace IXREMEX.Tests
             _soap.SendMetricData(Enumerable.Range(0, 5).Select(i => ManagementServiceFixture.Sample(instance.InstanceId, MetricDataTypeContract.Cpu, start.AddMinutes(i), i)).ToList());
             var filter = Filter(instance.InstanceId, MetricDataTypeContract.Cpu, MetricDataFilterItemDataModeContract.All, 3);
             Assert.Equal(new double?[] { 2, 3, 4 }, Data(filter).Cast<NumericMetricDataContract>().Select(x => x.Value));
+            Assert.Equal(new double?[] { 4 }, Data(Filter(instance.InstanceId, MetricDataTypeContract.Cpu, MetricDataFilterItemDataModeContract.All, 1)).Cast<NumericMetricDataContract>().Select(x => x.Value));
             filter.Last = false;
             Assert.Equal(3, Data(filter).Count);
             filter.Count = null;
@@ -117,6 +120,7 @@ namespace IXREMEX.Tests
             var instance = _fixture.NewInstance();
             var operation = new ServiceInstanceStatusChangeOperationDataContract { ServiceId = instance.InstanceId, Operation = ServiceStatusOperationTypeDataContract.Start };
             Assert.True(ManagementServiceClient.ChangeServiceInstanceStatus(operation));
+            Assert.False(ManagementServiceClient.ChangeServiceInstanceStatus(new ServiceInstanceStatusChangeOperationDataContract { ServiceId = int.MaxValue, Operation = ServiceStatusOperationTypeDataContract.Stop }));
             Assert.Empty(_soap.GetCommands(new List<ServiceInstanceContract> { instance }));
 
             operation.Operation = ServiceStatusOperationTypeDataContract.Stop;
@@ -128,7 +132,11 @@ namespace IXREMEX.Tests
             _soap.RemoveCommands(new List<CommandDataContract> { command });
             Assert.Empty(_soap.GetCommands(new List<ServiceInstanceContract> { instance }));
 
-            _soap.ReportServiceInstanceStatus(new List<ServiceInstanceStatusContract> { new ServiceInstanceStatusContract { InstanceId = instance.InstanceId, Status = ServiceStatusTypeDataContract.Running } });
+            _soap.ReportServiceInstanceStatus(new List<ServiceInstanceStatusContract>
+            {
+                new ServiceInstanceStatusContract { InstanceId = int.MaxValue, Status = ServiceStatusTypeDataContract.Running },
+                new ServiceInstanceStatusContract { InstanceId = instance.InstanceId, Status = ServiceStatusTypeDataContract.Running }
+            });
             ManagementServiceClient.ChangeServiceStatus(new ServiceInstanceStatusChangeOperationDataContract { ServiceId = instance.ServiceId, Operation = ServiceStatusOperationTypeDataContract.Restart });
             Assert.Equal(ServiceStatusTypeDataContract.Restarting, ManagementServiceClient.GetServiceInstance(instance.InstanceId).Status);
             Assert.Equal(ServiceStatusOperationTypeDataContract.Restart, ((ChangeStateCommandDataContract)_soap.GetCommands(new List<ServiceInstanceContract> { instance }).Single()).OperationType);
@@ -150,17 +158,26 @@ namespace IXREMEX.Tests
             ManagementServiceClient.ChangeServiceConfiguration(configuration);
             Assert.Empty(_soap.GetCommands(instances));
             Assert.Equal(4, ManagementServiceClient.GetServiceConfiguration(instance.ServiceId).ConfigurationItems.OfType<IntegerConfigurationItemContract>().Single().Value);
+            var modified = ManagementServiceClient.GetServiceConfiguration(instance.ServiceId).ModifiedDate;
+            ((IntegerConfigurationItemContract)configuration.ConfigurationItems[0]).Value = 8;
+            ManagementServiceClient.ChangeServiceConfiguration(configuration);
+            Assert.True(ManagementServiceClient.GetServiceConfiguration(instance.ServiceId).ModifiedDate > modified);
+            _soap.RemoveCommands(_soap.GetCommands(instances));
 
-            ManagementServiceClient.ChangeServiceInstanceConfiguration(new ServiceInstanceConfigurationSaveContract
+            var instanceSave = new ServiceInstanceConfigurationSaveContract
             {
                 ServiceInstanceId = instance.InstanceId,
                 ServiceInstanceConfigurationItems = new List<ConfigurationItemContract> { new TextConfigurationItemContract { Name = "mode", Value = "fast" }, new FloatConfigurationItemContract { Name = "ratio", Value = 0.5 } }
-            });
+            };
+            ManagementServiceClient.ChangeServiceInstanceConfiguration(instanceSave);
             Assert.Single(_soap.GetCommands(instances));
             var instanceConfiguration = _soap.GetServiceInstanceConfiguration(instance.InstanceId);
             Assert.Equal("fast", instanceConfiguration.ServiceInstanceConfigurationItems.OfType<TextConfigurationItemContract>().Single().Value);
             Assert.Equal(2, instanceConfiguration.ServiceConfigurationItems.Count);
             Assert.Equal(2, _soap.GetServiceConfiguration(instance.ServiceId).ConfigurationItems.Count);
+            instanceSave.ServiceInstanceConfigurationItems.RemoveAt(1);
+            ManagementServiceClient.ChangeServiceInstanceConfiguration(instanceSave);
+            Assert.True(_soap.GetServiceInstanceConfiguration(instance.InstanceId).ModifiedDate > instanceConfiguration.ModifiedDate);
             Assert.Null(_soap.GetServiceConfiguration(int.MaxValue));
             Assert.False(ManagementServiceClient.ChangeServiceConfiguration(new ServiceConfigurationContract { ServiceId = int.MaxValue, ConfigurationItems = new List<ConfigurationItemContract>() }));
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
+using System.Text.RegularExpressions;
 using IXREMEX.ManagementService.Contracts.DataContracts;
 using IXREMEX.ManagementService.Contracts.Services;
 using IXREMEX.WebClient.Communication;
@@ -41,6 +42,18 @@ namespace IXREMEX.Tests
             {
                 client.Headers[HttpRequestHeader.ContentType] = contentType;
                 return client.UploadString(Site + path, body);
+            }
+        }
+
+        /// <summary>Posts a form the way a page's script does: with the page's anti-forgery token and cookie.</summary>
+        private static string PostFromPage(string page, string path, string form)
+        {
+            using (var client = new System.Net.WebClient())
+            {
+                var token = Regex.Match(client.DownloadString(Site + page), "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]*)\"").Groups[1].Value;
+                client.Headers[HttpRequestHeader.Cookie] = Regex.Match(client.ResponseHeaders[HttpResponseHeader.SetCookie], "__RequestVerificationToken[^=]*=[^;,]*").Value;
+                client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+                return client.UploadString(Site + path, form + "&__RequestVerificationToken=" + Uri.EscapeDataString(token));
             }
         }
 
@@ -146,7 +159,9 @@ namespace IXREMEX.Tests
             Assert.Equal(2, Json(Get($"/Service/PastChartMetricData?metricType=Cpu&serviceId={service}&dateFrom={Day(-1)}&dateTo={Day(1)}&removeGaps=true")).Count());
             var log = Json(Get("/Service/LogData?serviceId=" + service)).Single();
             Assert.Equal(new[] { "log 4", "Error", instances[1].ToString() }, new[] { log["Item1"], log["Item3"], log["Item4"] }.Select(x => (string)x));
-            Assert.True((bool)Json(Get($"/Service/ChangeStatus?serviceId={service}&operation=Stop"))["ChangeStatusResult"]);
+            Assert.Throws<WebException>(() => Get($"/Service/ChangeStatus?serviceId={service}&operation=Stop"));
+            Assert.Equal("Running", (string)Json(Get("/Service/Status?serviceId=" + service))["StatusText"]);
+            Assert.True((bool)Json(PostFromPage("/Web/Service/" + service, "/Service/ChangeStatus", $"serviceId={service}&operation=Stop"))["ChangeStatusResult"]);
             Assert.Equal("Stopped", (string)Json(Get("/Service/Status?serviceId=" + service))["StatusText"]);
         }
 
@@ -163,7 +178,9 @@ namespace IXREMEX.Tests
             Assert.Equal(2, Json(Get($"/ServiceInstance/PastChartMetricData?metricType=Cpu&serviceInstanceId={id}&dateFrom={Day(-1)}&dateTo={Day(1)}&removeGaps=true")).Count());
             var log = Json(Get("/ServiceInstance/LogData?serviceInstanceId=" + id)).Single();
             Assert.Equal("log 1 Error", (string)log["message"] + " " + (string)log["type"]);
-            Assert.True((bool)Json(Get($"/ServiceInstance/ChangeStatus?serviceInstanceId={id}&operation=Stop"))["success"]);
+            Assert.Throws<WebException>(() => Get($"/ServiceInstance/ChangeStatus?serviceInstanceId={id}&operation=Stop"));
+            Assert.Equal("Running", (string)Json(Get("/ServiceInstance/Status?serviceInstanceId=" + id))["statusString"]);
+            Assert.True((bool)Json(PostFromPage("/Web/ServiceIntance/" + id, "/ServiceInstance/ChangeStatus", $"serviceInstanceId={id}&operation=Stop"))["success"]);
             Assert.Equal("Stopped", (string)Json(Get("/ServiceInstance/Status?serviceInstanceId=" + id))["statusString"]);
         }
 
@@ -214,7 +231,7 @@ namespace IXREMEX.Tests
         {
             var (service, instances) = NewInstances("configuration", Running);
             const string items = "[{\"Name\":\"retries\",\"Value\":\"3\",\"Type\":\"int\"},{\"Name\":\"ratio\",\"Value\":\"0.5\",\"Type\":\"float\"},"
-                + "{\"Name\":\"mode\",\"Value\":\"fast\",\"Type\":\"text\"},{\"Name\":\"since\",\"Value\":\"2020-01-02T03:04:05\",\"Type\":\"date\"}]";
+                + "{\"Name\":\"mode\",\"Value\":\"fast\",\"Type\":\"text\"},{\"Name\":\"note\",\"Value\":\"\",\"Type\":\"text\"},{\"Name\":\"since\",\"Value\":\"2020-01-02T03:04:05\",\"Type\":\"date\"}]";
             Assert.Equal("true", Post("/Service/ConfigurationData", $"{{\"Id\":{service},\"Items\":{items}}}", "application/json"));
             Assert.Equal("true", Post("/ServiceInstance/ConfigurationData", $"{{\"Id\":{instances[0]},\"Items\":{items}}}", "application/json"));
             foreach (var path in new[] { "/Service/ConfigurationData?serviceId=" + service, "/ServiceInstance/ConfigurationData?serviceInstanceId=" + instances[0] })
@@ -224,6 +241,7 @@ namespace IXREMEX.Tests
                 Assert.Equal(3, (int)saved["retries"]["Value"]);
                 Assert.Equal(0.5, (double)saved["ratio"]["Value"]);
                 Assert.Equal("fast", (string)saved["mode"]["Value"]);
+                Assert.Equal("", (string)saved["note"]["Value"]);
                 Assert.Equal(new DateTime(2020, 1, 2, 3, 4, 5, DateTimeKind.Local).ToUniversalTime(), ((DateTime)saved["since"]["Value"]).ToUniversalTime());
             }
         }
@@ -246,7 +264,9 @@ namespace IXREMEX.Tests
             var status = Json(Get("/Service/Status?serviceId=" + NewInstances("statuses", Running, Stopped, Running).Service));
             Assert.Equal("Running (2), Stopped (1)", (string)status["StatusText"]);
             Assert.True((bool)status["HasStartedService"] && (bool)status["HasStoppedServices"]);
-            Assert.Equal("Running", (string)Json(Get("/Service/Status?serviceId=" + NewInstances("running", Running, Running).Service))["StatusText"]);
+            status = Json(Get("/Service/Status?serviceId=" + NewInstances("running", Running, Running).Service));
+            Assert.Equal("Running", (string)status["StatusText"]);
+            Assert.True((bool)status["HasRunningServices"] && !(bool)status["HasStoppedServices"]);
         }
 
         [Fact]

@@ -35,7 +35,7 @@ namespace IXREMEX.WebClient.Controllers.Alarm
         [HttpPost]
         public JsonResult SaveConfiguration(int serviceInstanceid, string algorithm, List<string> metricTypes, List<string> computedMetricTypes)
         {
-            List<TreeConfigurationMetricDataTypeContract> metricValueTypes = metricTypes.Select(type => (TreeConfigurationMetricDataTypeContract)Enum.Parse(typeof(TreeConfigurationMetricDataTypeContract), type)).ToList();
+            List<TreeConfigurationMetricDataTypeContract> metricValueTypes = (metricTypes ?? new List<string>()).Select(type => (TreeConfigurationMetricDataTypeContract)Enum.Parse(typeof(TreeConfigurationMetricDataTypeContract), type)).ToList();
             List<ComputedMetricDataTypeContract> computedMetricValueTypes = (computedMetricTypes ?? new List<string>()).Select(type => (ComputedMetricDataTypeContract)Enum.Parse(typeof(ComputedMetricDataTypeContract), type)).ToList();
 
             TreeConfigurationContract treeConfigurationContract = new TreeConfigurationContract

@@ -37,7 +37,7 @@ namespace IXREMEX.MachineLearning.Core.DecisionTreeManagers
 				intervalBatch.Processed = true;
 				_serviceRepository.SaveOrUpdate(intervalBatch);
 
-				finalCount += tempMax;
+				finalCount += tempMax == int.MaxValue ? 0 : tempMax;
 				tempMax = int.MaxValue;
 			}
 			System.Console.Out.WriteLine("Training set created.");

@@ -1,3 +1,4 @@
+using System;
 using System.Configuration;
 using System.Threading.Tasks;
 using Apache.NMS;
@@ -23,7 +24,7 @@ namespace IXREMEX.MachineLearning.Core.DecisionTreeManagers
 			Active = true;
 		}
 
-		public async void ReceiveMessageFromServer()
+		public async Task ReceiveMessageFromServer()
 		{
 			var consumer = _registrator.CreateConsumer("decisionTrees?consumer.prefetchSize=1");
 			while (Active)
@@ -40,16 +41,24 @@ namespace IXREMEX.MachineLearning.Core.DecisionTreeManagers
 					int serviceInstanceId;
 					if (int.TryParse(message.Text, out serviceInstanceId))
 					{
-						var numberOfSamples = _decisionTreeInputProcessor.CreateLearningSet(serviceInstanceId);
-						if (numberOfSamples > 0)
+						try
 						{
-							_decisionTreeCreator.CreateTree(serviceInstanceId, numberOfSamples);
+							var numberOfSamples = _decisionTreeInputProcessor.CreateLearningSet(serviceInstanceId);
+							if (numberOfSamples > 0)
+							{
+								_decisionTreeCreator.CreateTree(serviceInstanceId, numberOfSamples);
+							}
+							System.Console.WriteLine("Creating tree: " + message.Text);
 						}
-						System.Console.WriteLine("Creating tree: " + message.Text);
+						catch (Exception exception)
+						{
+							System.Console.Error.WriteLine("Creating tree " + message.Text + " failed: " + exception);
+						}
 					}
 				}
 				System.Console.WriteLine("Job done.");
 			}
+			consumer.Close();
 		}
 	}
 }

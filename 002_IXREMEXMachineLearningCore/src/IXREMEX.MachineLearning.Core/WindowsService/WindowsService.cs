@@ -23,10 +23,7 @@ namespace IXREMEX.MachineLearning.Core.WindowsService
 
 			for (var i = 0; i < numberOfThreads; i++)
 			{
-				var task = Task.Factory.StartNew(() =>
-				{
-					_decisionTreeQueueManager.ReceiveMessageFromServer();
-				}, TaskCreationOptions.LongRunning);
+				var task = Task.Run(() => _decisionTreeQueueManager.ReceiveMessageFromServer());
 				run.Add(task);
 			}
 

@@ -119,6 +119,11 @@ namespace IXREMEX.ManagementService.Core
 
                     var metricDataSample = CreateMetricDataSampleFromContract(metric.MetricData, measuredMetric);
 
+                    if (metricDataSample == null)
+                    {
+                        continue;
+                    }
+
                     _serviceRepository.Add(metricDataSample);
 
                     newMetricDataSamples.Add(metricDataSample);
@@ -323,11 +328,17 @@ namespace IXREMEX.ManagementService.Core
             }
         }
 
-        public void ChangeServiceInstanceStatus(ServiceInstanceStatusChangeOperationDataContract statusChange)
+        public bool ChangeServiceInstanceStatus(ServiceInstanceStatusChangeOperationDataContract statusChange)
         {
             var serviceInstance = _serviceRepository.GetServiceInstance(statusChange.ServiceId);
 
+            if (serviceInstance == null)
+            {
+                return false;
+            }
+
             ChangeServiceInstanceStatus(serviceInstance, statusChange.Operation);
+            return true;
         }
 
         public void RegisterCustomMetrics(List<CustomMeasuredMetricDataContract> metrics)
@@ -405,7 +416,7 @@ namespace IXREMEX.ManagementService.Core
 
                 if (instance == null)
                 {
-                    return;
+                    continue;
                 }
 
                 instance.Status = Mapper.Map<ServiceStatusType>(status.Status);
@@ -542,6 +553,9 @@ namespace IXREMEX.ManagementService.Core
                 var serviceInstances = _serviceRepository.GetServiceInstances(service.Id);
                 var date = DateTime.UtcNow;
 
+                configuration.ModifiedDate = date;
+                _serviceRepository.Update(configuration);
+
                 foreach (var serviceInstance in serviceInstances)
                 {
                     var command = new ConfigurationChangedCommand()
@@ -614,6 +628,9 @@ namespace IXREMEX.ManagementService.Core
 
             if (changes)
             {
+                configuration.ModifiedDate = DateTime.UtcNow;
+                _serviceRepository.Update(configuration);
+
                 var command = new ConfigurationChangedCommand()
                 {
                     ServiceInstance = serviceInstance,

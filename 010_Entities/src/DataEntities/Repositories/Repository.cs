@@ -195,18 +195,19 @@ namespace IXREMEX.ReportService.DataEntities.Repositories
 
         public virtual void UpdateAll(IEnumerable<object> entities)
         {
-            using (var session = GetSession())
-            {
-                using (var t = session.BeginTransaction())
+            lock (Locker)
+                using (var session = GetSession())
                 {
-                    foreach (var t1 in entities)
+                    using (var t = session.BeginTransaction())
                     {
-                        session.Update(t1);
+                        foreach (var t1 in entities)
+                        {
+                            session.Update(t1);
+                        }
+                        session.Flush();
+                        t.Commit();
                     }
-                    session.Flush();
-                    t.Commit();
                 }
-            }
         }
 
         public virtual void SaveOrUpdate(T entity)

@@ -114,6 +114,8 @@ namespace IXREMEX.WebClient.Controllers
 			}, JsonRequestBehavior.AllowGet);
 		}
 
+		[HttpPost]
+		[ValidateAntiForgeryToken]
 		public JsonResult ChangeStatus(int serviceInstanceId, string operation)
 		{
 			var operationType = new ServiceInstanceStatusChangeOperationDataContract
@@ -187,7 +189,7 @@ namespace IXREMEX.WebClient.Controllers
 							configurationContract.ServiceInstanceConfigurationItems.Add(new FloatConfigurationItemContract { Name = item.Name, Value = double.Parse(item.Value.ToString(), CultureInfo.InvariantCulture), ModifiedDate = now });
 							break;
 						case "text":
-							configurationContract.ServiceInstanceConfigurationItems.Add(new TextConfigurationItemContract { Name = item.Name, Value = item.Value.ToString(), ModifiedDate = now });
+							configurationContract.ServiceInstanceConfigurationItems.Add(new TextConfigurationItemContract { Name = item.Name, Value = Convert.ToString(item.Value), ModifiedDate = now });
 							break;
 						case "date":
 							configurationContract.ServiceInstanceConfigurationItems.Add(new DateConfigurationItemContract { Name = item.Name, Value = Convert.ToDateTime(item.Value), ModifiedDate = now });

@@ -165,7 +165,7 @@ namespace IXREMEX.WebClient.Controllers
 
             var hasStartedServices = statuses.Any(x => x.Key == ServiceStatusTypeDataContract.Running);
             var hasStoppedServices = statuses.Any(x => x.Key == ServiceStatusTypeDataContract.Stopped);
-            var hasRunningServices = statuses.Any(x => x.Key == ServiceStatusTypeDataContract.Stopped);
+            var hasRunningServices = statuses.Any(x => x.Key == ServiceStatusTypeDataContract.Running);
 
             return Json(new
             {
@@ -176,6 +176,8 @@ namespace IXREMEX.WebClient.Controllers
             }, JsonRequestBehavior.AllowGet);
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public JsonResult ChangeStatus(int serviceId, string operation)
         {
             var changeStatusSuccess = ManagementServiceClient.ChangeServiceStatus(new ServiceInstanceStatusChangeOperationDataContract()
@@ -287,7 +289,7 @@ namespace IXREMEX.WebClient.Controllers
                         case "text":
                             serviceConfigurationContract.ConfigurationItems.Add(new TextConfigurationItemContract()
                             {
-                                Value = configItem.Value.ToString(),
+                                Value = Convert.ToString(configItem.Value),
                                 Name = configItem.Name,
                                 ModifiedDate = now
                             });

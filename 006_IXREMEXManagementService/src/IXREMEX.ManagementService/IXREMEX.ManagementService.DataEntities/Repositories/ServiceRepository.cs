@@ -103,7 +103,7 @@ namespace IXREMEX.ManagementService.DataEntities.Repositories
                     .Where(x => x.Id == serviceInstanceId)
                     .SingleOrDefault();
 
-                return si.ReportService.HardwareConfiguration;
+                return si?.ReportService?.HardwareConfiguration;
             }
         }
 
@@ -401,7 +401,7 @@ namespace IXREMEX.ManagementService.DataEntities.Repositories
                     .JoinAlias(x => x.ServiceInstance, () => serviceInstance, JoinType.LeftOuterJoin)
                     .Where(() => serviceInstance.Id == serviceInstanceId);
 
-                var treeConfiguration = treeConfQuery.List().LastOrDefault();
+                var treeConfiguration = treeConfQuery.OrderBy(x => x.Id).Desc.Take(1).SingleOrDefault();
 
                 if (treeConfiguration == null)
                 {
@@ -458,7 +458,7 @@ namespace IXREMEX.ManagementService.DataEntities.Repositories
                     .JoinAlias(() => treeConfiguration.ServiceInstance, () => serviceInstance, JoinType.LeftOuterJoin)
                     .Where(() => serviceInstance.Id == serviceInstanceId);
 
-                var tree = treeQuery.List().LastOrDefault();
+                var tree = treeQuery.OrderBy(x => x.Id).Desc.Take(1).SingleOrDefault();
 
                 return tree;
             }
@@ -485,7 +485,7 @@ namespace IXREMEX.ManagementService.DataEntities.Repositories
                 if (dateFrom != null) intervalsQuery = intervalsQuery.Where(x => x.StartDate >= dateFrom.Value);
                 if (dateTo != null) intervalsQuery = intervalsQuery.Where(x => x.EndDate < dateTo.Value);
                 
-                if (count != null && count > 1)
+                if (count != null && count > 0)
                 {
                     if (last) intervalsQuery = intervalsQuery.OrderBy(x => x.StartDate).Desc;
 
@@ -554,7 +554,7 @@ namespace IXREMEX.ManagementService.DataEntities.Repositories
                 if (dateFrom != null) metricSamplesQuery = metricSamplesQuery.Where(x => x.Date >= dateFrom.Value.ToUniversalTime());
                 if (dateTo != null) metricSamplesQuery = metricSamplesQuery.Where(x => x.Date < dateTo.Value.ToUniversalTime());
 
-                if (count != null && count > 1)
+                if (count != null && count > 0)
                 {
                     if (last) metricSamplesQuery = metricSamplesQuery.OrderBy(x => x.Date).Desc;
 

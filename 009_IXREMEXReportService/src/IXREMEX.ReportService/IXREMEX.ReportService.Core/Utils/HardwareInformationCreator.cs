@@ -14,10 +14,12 @@ namespace IXREMEX.ReportService.Core.Utils
             long totalMemory = PerformanceInfo.GetTotalMemoryInMiB();
             int cpus = Environment.ProcessorCount;
 
-            string processorName = (string)new ManagementObjectSearcher("select * from Win32_Processor")
-                .Get()
-                .Cast<ManagementObject>()
-                .First()["Name"];
+            string processorName;
+            using (var searcher = new ManagementObjectSearcher("select * from Win32_Processor"))
+            using (var processors = searcher.Get())
+            {
+                processorName = (string)processors.Cast<ManagementObject>().First()["Name"];
+            }
             if (!string.IsNullOrWhiteSpace(processorName)) { processorName = processorName.Trim(); }
 
             return new HardwareConfigurationContract()

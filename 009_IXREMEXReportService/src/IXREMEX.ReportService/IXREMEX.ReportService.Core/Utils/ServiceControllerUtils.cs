@@ -5,7 +5,7 @@ namespace IXREMEX.ReportService.Core.Utils
 {
     public static class ServiceControllerUtils
     {
-        public static async void RestartAsync(string serviceName)
+        public static async Task RestartAsync(string serviceName)
         {
             await Task.Run(() =>
             {

@@ -35,10 +35,11 @@ namespace IXREMEX.ReportService.Core
                     var exportedTypes = loadedCustom.GetExportedTypes().ToList();
 
 
-                    customMetrics.AddRange(exportedTypes.Select(customMetricType => (CustomMetric)Activator.CreateInstance(customMetricType)));
+                    customMetrics.AddRange(exportedTypes.Where(x => typeof(CustomMetric).IsAssignableFrom(x) && !x.IsAbstract).Select(customMetricType => (CustomMetric)Activator.CreateInstance(customMetricType)));
                 }
                 catch (Exception exception)
                 {
+                    Console.Error.WriteLine("Custom metrics of " + customMetricDll + " not loaded: " + exception);
                 }
 
 

@@ -9,7 +9,7 @@ namespace IXREMEX.ManagementService.Core.DataManagers.Model.Alarm
     public class DecisionTreeDataDto
     {
         [DataMember]
-        public virtual int Id { get; protected set; }
+        public virtual int Id { get; set; }
 
         [DataMember]
         public virtual DecisionTree Data { get; set; }

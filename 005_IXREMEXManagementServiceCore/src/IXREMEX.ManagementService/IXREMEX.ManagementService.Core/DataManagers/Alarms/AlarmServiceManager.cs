@@ -37,18 +37,22 @@ namespace IXREMEX.ManagementService.Core.DataManagers.Alarms
 
         private void SendToHub(String message, string type)
         {
-            var hubConnection = new HubConnection(_hubAddress);
-            var notificationHub = hubConnection.CreateHubProxy("NotificationService");
-            hubConnection.Start().Wait();
-            notificationHub.Invoke("Send", message, type);
+            using (var hubConnection = new HubConnection(_hubAddress))
+            {
+                var notificationHub = hubConnection.CreateHubProxy("NotificationService");
+                hubConnection.Start().Wait();
+                notificationHub.Invoke("Send", message, type).Wait();
+            }
         }
         
         private void ChangeLabel(String type, String message)
         {
-            var hubConnection = new HubConnection(_hubAddress);
-            var notificationHub = hubConnection.CreateHubProxy("NotificationService");
-            hubConnection.Start().Wait();
-            notificationHub.Invoke("ChangeLabel", type, message);
+            using (var hubConnection = new HubConnection(_hubAddress))
+            {
+                var notificationHub = hubConnection.CreateHubProxy("NotificationService");
+                hubConnection.Start().Wait();
+                notificationHub.Invoke("ChangeLabel", type, message).Wait();
+            }
         }
         
         /// <summary>
@@ -206,7 +210,7 @@ namespace IXREMEX.ManagementService.Core.DataManagers.Alarms
                 return null;
             }
 
-            var treeData = new DecisionTreeDataDto();
+            var treeData = new DecisionTreeDataDto { Id = lastDecisionTreeData.Id };
 
             var binaryFormatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
 
