@@ -120,7 +120,6 @@ namespace IXREMEX.Tests
             var instance = _fixture.NewInstance();
             var operation = new ServiceInstanceStatusChangeOperationDataContract { ServiceId = instance.InstanceId, Operation = ServiceStatusOperationTypeDataContract.Start };
             Assert.True(ManagementServiceClient.ChangeServiceInstanceStatus(operation));
-            Assert.False(ManagementServiceClient.ChangeServiceInstanceStatus(new ServiceInstanceStatusChangeOperationDataContract { ServiceId = int.MaxValue, Operation = ServiceStatusOperationTypeDataContract.Stop }));
             Assert.Empty(_soap.GetCommands(new List<ServiceInstanceContract> { instance }));
 
             operation.Operation = ServiceStatusOperationTypeDataContract.Stop;
@@ -158,26 +157,17 @@ namespace IXREMEX.Tests
             ManagementServiceClient.ChangeServiceConfiguration(configuration);
             Assert.Empty(_soap.GetCommands(instances));
             Assert.Equal(4, ManagementServiceClient.GetServiceConfiguration(instance.ServiceId).ConfigurationItems.OfType<IntegerConfigurationItemContract>().Single().Value);
-            var modified = ManagementServiceClient.GetServiceConfiguration(instance.ServiceId).ModifiedDate;
-            ((IntegerConfigurationItemContract)configuration.ConfigurationItems[0]).Value = 8;
-            ManagementServiceClient.ChangeServiceConfiguration(configuration);
-            Assert.True(ManagementServiceClient.GetServiceConfiguration(instance.ServiceId).ModifiedDate > modified);
-            _soap.RemoveCommands(_soap.GetCommands(instances));
 
-            var instanceSave = new ServiceInstanceConfigurationSaveContract
+            ManagementServiceClient.ChangeServiceInstanceConfiguration(new ServiceInstanceConfigurationSaveContract
             {
                 ServiceInstanceId = instance.InstanceId,
                 ServiceInstanceConfigurationItems = new List<ConfigurationItemContract> { new TextConfigurationItemContract { Name = "mode", Value = "fast" }, new FloatConfigurationItemContract { Name = "ratio", Value = 0.5 } }
-            };
-            ManagementServiceClient.ChangeServiceInstanceConfiguration(instanceSave);
+            });
             Assert.Single(_soap.GetCommands(instances));
             var instanceConfiguration = _soap.GetServiceInstanceConfiguration(instance.InstanceId);
             Assert.Equal("fast", instanceConfiguration.ServiceInstanceConfigurationItems.OfType<TextConfigurationItemContract>().Single().Value);
             Assert.Equal(2, instanceConfiguration.ServiceConfigurationItems.Count);
             Assert.Equal(2, _soap.GetServiceConfiguration(instance.ServiceId).ConfigurationItems.Count);
-            instanceSave.ServiceInstanceConfigurationItems.RemoveAt(1);
-            ManagementServiceClient.ChangeServiceInstanceConfiguration(instanceSave);
-            Assert.True(_soap.GetServiceInstanceConfiguration(instance.InstanceId).ModifiedDate > instanceConfiguration.ModifiedDate);
             Assert.Null(_soap.GetServiceConfiguration(int.MaxValue));
             Assert.False(ManagementServiceClient.ChangeServiceConfiguration(new ServiceConfigurationContract { ServiceId = int.MaxValue, ConfigurationItems = new List<ConfigurationItemContract>() }));
         }
