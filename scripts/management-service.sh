@@ -10,11 +10,11 @@ case "${1:-start}" in
   start)
     bash scripts/db.sh
     bash scripts/activemq.sh
-    cd 003_part/src/bin/Debug
+    cd src/IXREMEX.ManagementService/bin/Debug
     nohup mono IXREMEX.ManagementService.exe > management-service.log 2>&1 < /dev/null &
     echo $! > $pidfile
     wait_ports 8702 && exit 0
-    echo "management service did not start, see 003_part/src/bin/Debug/management-service.log" >&2
+    echo "management service did not start, see src/IXREMEX.ManagementService/bin/Debug/management-service.log" >&2
     exit 1 ;;
   stop)
     [ -f $pidfile ] && kill "$(cat $pidfile)" 2>/dev/null || true

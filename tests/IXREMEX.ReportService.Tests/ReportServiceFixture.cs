@@ -26,7 +26,7 @@ namespace IXREMEX.ReportService.Tests
         public ReportServiceFixture()
         {
             Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
-            var exe = Path.GetFullPath("../../../../003_part/src/bin/Debug/IXREMEX.ManagementService.exe");
+            var exe = Path.GetFullPath("../../../../src/IXREMEX.ManagementService/bin/Debug/IXREMEX.ManagementService.exe");
             _management = Process.Start(new ProcessStartInfo("mono", exe) { WorkingDirectory = Path.GetDirectoryName(exe), UseShellExecute = false });
             for (var i = 0; i < 120 && !PortOpen(8702); i++)
             {

@@ -24,7 +24,7 @@ namespace IXREMEX.Tests
             {
                 return;
             }
-            var exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../003_part/src/bin/Debug/IXREMEX.ManagementService.exe"));
+            var exe = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../src/IXREMEX.ManagementService/bin/Debug/IXREMEX.ManagementService.exe"));
             _process = Process.Start(new ProcessStartInfo("mono", exe) { WorkingDirectory = Path.GetDirectoryName(exe), UseShellExecute = false });
             for (var i = 0; i < 60 && !PortOpen(8702); i++)
             {
