@@ -5,7 +5,7 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 . scripts/ports.sh
-dir="$PWD/007_LorbeviaReportService/src/Lorbevia.ReportService/bin/Debug"
+dir="$PWD/src/IXREMEX.ReportService/bin/Debug"
 lock="$PWD/run/report-service.lock"
 running() { [ -s "$lock" ] && kill -0 "$(cat "$lock")" 2>/dev/null; }
 case "${1:-}" in
