@@ -1,5 +1,5 @@
 -- IXREMEX report service database. Idempotent: safe to run again.
--- Tables match the NHibernate mappings in 010_Entities/src/Mappings.
+-- Tables match the NHibernate mappings in src/IXREMEX.ReportService.DataEntities/Mappings.
 CREATE DATABASE IF NOT EXISTS ixremex_report CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
 CREATE USER IF NOT EXISTS 'ixremex'@'localhost' IDENTIFIED BY 'ixremex';
 CREATE USER IF NOT EXISTS 'ixremex'@'127.0.0.1' IDENTIFIED BY 'ixremex';
