@@ -1,11 +1,11 @@
 #!/bin/bash
-# Starts or stops the web client: fastcgi-mono-server4 on 127.0.0.1:9000 serving 011_IXREMEXWebClient/src,
+# Starts or stops the web client: fastcgi-mono-server4 on 127.0.0.1:9000 serving src/IXREMEX.WebClient,
 # behind nginx on 127.0.0.1:8080 (static /node_modules/ served by nginx). Build the site first.
 # Config, pids and logs go to run/web/ (fastcgi.log holds the site's errors).
 #   scripts/web.sh start|stop
 set -euo pipefail
 cd "$(dirname "$0")/.."
-site="$PWD/011_IXREMEXWebClient/src"
+site="$PWD/src/IXREMEX.WebClient"
 run="$PWD/run/web"
 . scripts/ports.sh
 
