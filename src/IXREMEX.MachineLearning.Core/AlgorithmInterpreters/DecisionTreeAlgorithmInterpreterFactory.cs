@@ -12,7 +12,7 @@ namespace IXREMEX.MachineLearning.Core.AlgorithmInterpreters
 
 		public DecisionTreeAlgorithmInterpreterFactory()
 		{
-			InitialzeInterpreterTypes();
+			InitializeInterpreterTypes();
 		}
 
 		public DecisionTreeAlgorithmInterpreterBase GetInterpreterByType(CreateTreeAlgorithm createTreeAlgorithm)
@@ -20,7 +20,7 @@ namespace IXREMEX.MachineLearning.Core.AlgorithmInterpreters
 			return (DecisionTreeAlgorithmInterpreterBase)Activator.CreateInstance(InterpreterTypes[createTreeAlgorithm]);
 		}
 
-		private void InitialzeInterpreterTypes()
+		private void InitializeInterpreterTypes()
 		{
 			foreach (var type in typeof(DecisionTreeAlgorithmInterpreterFactory).Assembly.GetTypes())
 			{

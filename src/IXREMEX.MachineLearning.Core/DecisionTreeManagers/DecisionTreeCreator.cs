@@ -18,10 +18,10 @@ namespace IXREMEX.MachineLearning.Core.DecisionTreeManagers
 		private readonly ServiceRepository _serviceRepository;
 		private readonly TreeInputManager _treeInputManager;
 
-		public DecisionTreeCreator(ServiceRepository serviceRepository, TreeInputManager decisionTreeVariableInterpreterDirector, MetricTypeInterpreterFactory metricTypeInterpreterFactory, DecisionTreeAlgorithmInterpreterFactory algorithmInterpreterFactory)
+		public DecisionTreeCreator(ServiceRepository serviceRepository, TreeInputManager treeInputManager, MetricTypeInterpreterFactory metricTypeInterpreterFactory, DecisionTreeAlgorithmInterpreterFactory algorithmInterpreterFactory)
 		{
 			this._serviceRepository = serviceRepository;
-			this._treeInputManager = decisionTreeVariableInterpreterDirector;
+			this._treeInputManager = treeInputManager;
 			this._metricTypeInterpreterFactory = metricTypeInterpreterFactory;
 			this._algorithmInterpreterFactory = algorithmInterpreterFactory;
 		}
