@@ -26,7 +26,7 @@ namespace IXREMEX.ManagementService.Core.DataManagers
 
         public void RestoreOldMetricsDataFromBlob(DateTime fromDate, DateTime? toDate)
         {
-            var backupRecords =_serviceRepository.GetMetricsDataSapmlesBackupRecords(fromDate, toDate);
+            var backupRecords =_serviceRepository.GetMetricsDataSamplesBackupRecords(fromDate, toDate);
 
             foreach (var backupRecord in backupRecords)
             {

@@ -179,16 +179,16 @@ namespace IXREMEX.ManagementService.DataEntities.Repositories
             {
                 MetricType metricType = null;
 
-                var mRepo = session.QueryOver<MeasuredMetric>()
+                var measuredMetricQuery = session.QueryOver<MeasuredMetric>()
                     .JoinAlias(x => x.MetricType, () => metricType, JoinType.LeftOuterJoin)
                     .Where(x => x.ServiceInstance.Id == serviceInstance.Id
                         && metricType.ValueType == metricValueType);
 
                 if (metricValueType == MetricValueType.Custom)
-                    mRepo = mRepo.Where(() => metricType.GetType() == typeof(CustomMetricType)
+                    measuredMetricQuery = measuredMetricQuery.Where(() => metricType.GetType() == typeof(CustomMetricType)
                         && ((CustomMetricType)metricType).UniqueIdentifier == customMetricIdentifier);
 
-                var result = mRepo.SingleOrDefault();
+                var result = measuredMetricQuery.SingleOrDefault();
 
                 if (result == null)
                 {
@@ -253,12 +253,12 @@ namespace IXREMEX.ManagementService.DataEntities.Repositories
             {
                 Configuration cfg = null;
 
-                var serviceRepo = session.QueryOver<Service>()
+                var serviceQuery = session.QueryOver<Service>()
                     .JoinAlias(x => x.Configuration, () => cfg, JoinType.LeftOuterJoin)
                     .Where(x => x.Id == serviceId)
                     .Fetch(x => x.Configuration.ConfigurationItems).Eager;
 
-                return serviceRepo.SingleOrDefault()?.Configuration;
+                return serviceQuery.SingleOrDefault()?.Configuration;
             }
         }
 
@@ -269,12 +269,12 @@ namespace IXREMEX.ManagementService.DataEntities.Repositories
             {
                 Configuration cfg = null;
 
-                var serviceInstanceRepo = session.QueryOver<ServiceInstance>()
+                var serviceInstanceQuery = session.QueryOver<ServiceInstance>()
                     .JoinAlias(x => x.Configuration, () => cfg, JoinType.LeftOuterJoin)
                     .Where(x => x.Id == serviceInstanceId)
                     .Fetch(x => x.Configuration.ConfigurationItems).Eager;
 
-                return serviceInstanceRepo.SingleOrDefault()?.Configuration;
+                return serviceInstanceQuery.SingleOrDefault()?.Configuration;
             }
         }
 
@@ -304,7 +304,7 @@ namespace IXREMEX.ManagementService.DataEntities.Repositories
         }
         
         [Transaction(TransactionMode.Requires)]
-        public virtual IList<MetricsDataSamplesBackupRecord> GetMetricsDataSapmlesBackupRecords(
+        public virtual IList<MetricsDataSamplesBackupRecord> GetMetricsDataSamplesBackupRecords(
             DateTime fromDate,
             DateTime? toDate)
         {
@@ -362,7 +362,7 @@ namespace IXREMEX.ManagementService.DataEntities.Repositories
                     .Where(x => x.ResultClass != null)
                     .OrderBy(x => x.Date).Desc;
 
-                var metricSamples = count != null && count > default(int)
+                var metricSamples = count != null && count > 0
                         ? metricSamplesQuery.Take(count.Value).List<object[]>()
                         : metricSamplesQuery.List<object[]>();
 
