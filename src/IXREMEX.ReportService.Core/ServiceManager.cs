@@ -96,7 +96,7 @@ namespace IXREMEX.ReportService.Core
                 var newServiceInstance = new ServiceInstanceContract()
                 {
                     ServiceId = registerContract.ServiceId,
-                    Type = this.GetTypeFromRegisterIntanceRequest(registerContract),
+                    Type = this.GetTypeFromRegisterInstanceRequest(registerContract),
                     ReportServiceId = _settings.ReportServiceId
                 };
 
@@ -363,7 +363,7 @@ namespace IXREMEX.ReportService.Core
             }
         }
 
-        public void ServiceInstanceReportStatus(int serviceInstanceId, ServiceStatusTypeDataContract status)
+        public void ReportServiceInstanceStatus(int serviceInstanceId, ServiceStatusTypeDataContract status)
         {
             using (var c = new ManagementServiceClient())
             {
@@ -376,7 +376,7 @@ namespace IXREMEX.ReportService.Core
             }
         }
 
-        private ServiceInstanceTypeContract GetTypeFromRegisterIntanceRequest(RegisterServiceInstanceContract registerContract)
+        private ServiceInstanceTypeContract GetTypeFromRegisterInstanceRequest(RegisterServiceInstanceContract registerContract)
         {
             if (registerContract is RegisterWindowsServiceInstanceContract)
             {

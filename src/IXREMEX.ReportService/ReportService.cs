@@ -39,7 +39,7 @@ namespace IXREMEX.ReportService
 
     public void ReportServiceInstanceStatus(int serviceInstanceId, ServiceStatusTypeDataContract status)
     {
-      _serviceManager.ServiceInstanceReportStatus(serviceInstanceId, status);
+      _serviceManager.ReportServiceInstanceStatus(serviceInstanceId, status);
     }
 
     public ServiceInstanceConfigurationContract GetServiceInstanceConfiguration(int serviceInstanceId)
