@@ -245,11 +245,11 @@ namespace IXREMEX.ReportService.DataEntities.Repositories
         {
         }
 
-        public virtual T Load<T>(int serviceId)
+        public virtual T Load<T>(int id)
         {
             lock (Locker)
                 using (var session = GetSession())
-                    return session.Load<T>(serviceId);
+                    return session.Load<T>(id);
         }
 
         public virtual IList<Command> GetCommands()
