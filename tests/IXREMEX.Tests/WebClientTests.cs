@@ -216,7 +216,7 @@ namespace IXREMEX.Tests
             Assert.Equal(new[] { "Ok", "Error" }, intervals.Select(x => (string)x["LabelName"]));
             Post("/AlarmService/RemoveInterval", "id=" + intervals[0]["Id"]);
             Assert.Equal("Error", (string)Json(Get($"/AlarmService/GetIntervals?id={id}&last=true")).Single()["LabelName"]);
-            Assert.Equal("true", Post("/AlarmService/SaveConfiguration", $"serviceInstanceid={id}&algorithm=ID3Learning&metricTypes=Cpu&metricTypes=ThreadCount"));
+            Assert.Equal("true", Post("/AlarmService/SaveConfiguration", $"serviceInstanceId={id}&algorithm=ID3Learning&metricTypes=Cpu&metricTypes=ThreadCount"));
             Assert.Equal(id, (int)Json(Get("/AlarmService/GetLatestNotifications?serviceInstanceId=" + id))["ServiceInstanceId"]);
             var untagged = NewInstances("untagged", Running).Instances[0];
             using (var listener = new Listener())

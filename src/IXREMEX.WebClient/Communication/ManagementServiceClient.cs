@@ -5,7 +5,6 @@ using System.Net;
 using System.Runtime.Serialization.Json;
 using IXREMEX.ManagementService.Contracts.DataContracts.Alarms;
 using IXREMEX.ManagementService.Contracts.DataContracts;
-using MarkIntervalsContract = IXREMEX.ManagementService.Contracts.DataContracts.Alarms.MarkIntervalsContract;
 
 namespace IXREMEX.WebClient.Communication
 {
@@ -217,8 +216,7 @@ namespace IXREMEX.WebClient.Communication
                     if (serviceResponse == null)
                         return default(T);
 
-                    T result = (T)new DataContractJsonSerializer(typeof(T)).ReadObject(serviceResponse);
-                    return result;
+                    return (T)new DataContractJsonSerializer(typeof(T)).ReadObject(serviceResponse);
                 }
             }
         }
@@ -247,8 +245,7 @@ namespace IXREMEX.WebClient.Communication
                 if (serviceResponse == null)
                     return default(T);
 
-                T result = (T)new DataContractJsonSerializer(typeof(T)).ReadObject(serviceResponse);
-                return result;
+                return (T)new DataContractJsonSerializer(typeof(T)).ReadObject(serviceResponse);
             }
         }
     }

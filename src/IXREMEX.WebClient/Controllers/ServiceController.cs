@@ -75,9 +75,9 @@ namespace IXREMEX.WebClient.Controllers
                 orderedMetricData = MetricsDataHelper.RemoveGapsFromData(orderedMetricData);
             }
 
-            var metricDataListt = orderedMetricData.Select(x => new Tuple<double?, long>(x.Value, x.Date.ToUnixTime()));
+            var metricDataList = orderedMetricData.Select(x => new Tuple<double?, long>(x.Value, x.Date.ToUnixTime()));
 
-            return Json(metricDataListt, JsonRequestBehavior.AllowGet);
+            return Json(metricDataList, JsonRequestBehavior.AllowGet);
         }
 
         [HttpGet]
@@ -109,9 +109,9 @@ namespace IXREMEX.WebClient.Controllers
                 orderedMetricData = MetricsDataHelper.RemoveGapsFromData(orderedMetricData);
             }
 
-            var metricDataListt = orderedMetricData.Select(x => new Tuple<double?, long>(x.Value, x.Date.ToUnixTime()));
+            var metricDataList = orderedMetricData.Select(x => new Tuple<double?, long>(x.Value, x.Date.ToUnixTime()));
 
-            return Json(metricDataListt, JsonRequestBehavior.AllowGet);
+            return Json(metricDataList, JsonRequestBehavior.AllowGet);
         }
 
         public JsonResult LogData(int serviceId)
@@ -135,9 +135,9 @@ namespace IXREMEX.WebClient.Controllers
             var metricData = ManagementServiceClient.GetMetricData(metricDataFilterContract)
                 .SelectMany(x => x.MetricDataContracts)
                 .Cast<LogMetricDataContract>();
-            var metricDataListt = metricData.Select(x => new Tuple<string, long, string, int?>(x.Message, x.Date.ToUnixTime(), x.LogLevelType.ToString(), x.ServiceInstanceId));
+            var metricDataList = metricData.Select(x => new Tuple<string, long, string, int?>(x.Message, x.Date.ToUnixTime(), x.LogLevelType.ToString(), x.ServiceInstanceId));
 
-            return Json(metricDataListt, JsonRequestBehavior.AllowGet);
+            return Json(metricDataList, JsonRequestBehavior.AllowGet);
         }
 
         public JsonResult Status(int serviceId)

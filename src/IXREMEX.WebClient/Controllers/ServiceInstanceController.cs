@@ -118,13 +118,13 @@ namespace IXREMEX.WebClient.Controllers
 		[ValidateAntiForgeryToken]
 		public JsonResult ChangeStatus(int serviceInstanceId, string operation)
 		{
-			var operationType = new ServiceInstanceStatusChangeOperationDataContract
+			var statusChange = new ServiceInstanceStatusChangeOperationDataContract
 			{
 				Operation = (ServiceStatusOperationTypeDataContract)Enum.Parse(typeof(ServiceStatusOperationTypeDataContract), operation),
 				ServiceId = serviceInstanceId
 			};
 
-			var result = ManagementServiceClient.ChangeServiceInstanceStatus(operationType);
+			var result = ManagementServiceClient.ChangeServiceInstanceStatus(statusChange);
 			return Json(new
 			{
 				success = result

@@ -33,7 +33,7 @@ namespace IXREMEX.WebClient.Controllers.Alarm
         }
 
         [HttpPost]
-        public JsonResult SaveConfiguration(int serviceInstanceid, string algorithm, List<string> metricTypes, List<string> computedMetricTypes)
+        public JsonResult SaveConfiguration(int serviceInstanceId, string algorithm, List<string> metricTypes, List<string> computedMetricTypes)
         {
             List<TreeConfigurationMetricDataTypeContract> metricValueTypes = (metricTypes ?? new List<string>()).Select(type => (TreeConfigurationMetricDataTypeContract)Enum.Parse(typeof(TreeConfigurationMetricDataTypeContract), type)).ToList();
             List<ComputedMetricDataTypeContract> computedMetricValueTypes = (computedMetricTypes ?? new List<string>()).Select(type => (ComputedMetricDataTypeContract)Enum.Parse(typeof(ComputedMetricDataTypeContract), type)).ToList();
@@ -43,7 +43,7 @@ namespace IXREMEX.WebClient.Controllers.Alarm
                 MetricTypes = metricValueTypes,
                 ComputedMetrics = computedMetricValueTypes,
                 Algorithm = (TreeAlgorithmContract)Enum.Parse(typeof(TreeAlgorithmContract), algorithm),
-                ServiceInstance = ManagementServiceClient.GetServiceInstance(serviceInstanceid)
+                ServiceInstance = ManagementServiceClient.GetServiceInstance(serviceInstanceId)
             };
             var result = ManagementServiceClient.SaveTreeConfiguration(treeConfigurationContract);
 

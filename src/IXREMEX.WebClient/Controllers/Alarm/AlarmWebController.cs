@@ -23,7 +23,6 @@ namespace IXREMEX.WebClient.Controllers.Alarm
 
         public ActionResult Dashboard()
         {
-            DashboardModel model = new DashboardModel();
             return View("AlarmDashboard");
         }
 
