@@ -288,7 +288,7 @@ namespace IXREMEX.ManagementService.Core
                 {
                     ServiceInstanceId = metricDataSample.MeasuredMetric?.ServiceInstance?.Id,
                     Date = metricDataSample.Date,
-                    TypeContract = Mapper.Map<MetricDataTypeContract>(metricType),
+                    TypeContract = metricType,
                     Value = ((NumericMetricDataSample)metricDataSample).NumericValue
                 };
             }
@@ -314,7 +314,7 @@ namespace IXREMEX.ManagementService.Core
                            ServiceInstanceId = null,
                            Date = metricDataSample.Date,
                            Value = metricDataSample.NumericValue,
-                           TypeContract = Mapper.Map<MetricDataTypeContract>(metricType),
+                           TypeContract = metricType,
                        };
         }
 
@@ -359,11 +359,11 @@ namespace IXREMEX.ManagementService.Core
 
             var metricContracts = new List<MeasuredMetricDataContract>();
 
-            foreach (var measuredMetric in metrics)
+            foreach (var metricType in metrics)
             {
                 MeasuredMetricDataContract metricContract;
 
-                var customMetricType = measuredMetric as CustomMetricType;
+                var customMetricType = metricType as CustomMetricType;
 
                 if (customMetricType != null)
                 {
@@ -380,7 +380,7 @@ namespace IXREMEX.ManagementService.Core
 
                 metricContract.ServiceInstanceId = null;
                 metricContract.MeasuredMetricId = 0;
-                metricContract.TypeContract = Mapper.Map<MetricDataTypeContract>(measuredMetric.ValueType);
+                metricContract.TypeContract = Mapper.Map<MetricDataTypeContract>(metricType.ValueType);
 
                 metricContracts.Add(metricContract);
             }

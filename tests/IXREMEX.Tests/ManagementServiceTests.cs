@@ -198,7 +198,7 @@ namespace IXREMEX.Tests
                 Algorithm = TreeAlgorithmContract.ID3Learning
             }));
             Assert.True(ManagementServiceClient.SendMessageToClient(new CreateTreeContract { ServiceInstanceId = instance.InstanceId }));
-            using (var consumer = new QuereRegistrator(System.Configuration.ConfigurationManager.AppSettings["activeMqAddress"]))
+            using (var consumer = new QueueRegistrator(System.Configuration.ConfigurationManager.AppSettings["activeMqAddress"]))
             {
                 var queue = consumer.CreateConsumer("decisionTrees");
                 var ids = new List<string>();

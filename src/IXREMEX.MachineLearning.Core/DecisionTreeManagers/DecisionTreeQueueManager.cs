@@ -10,7 +10,7 @@ namespace IXREMEX.MachineLearning.Core.DecisionTreeManagers
 	{
 		private readonly DecisionTreeCreator _decisionTreeCreator;
 		private readonly DecisionTreeInputProcessor _decisionTreeInputProcessor;
-		private readonly QuereRegistrator _registrator;
+		private readonly QueueRegistrator _registrator;
 		private readonly string _activeMqAddress = ConfigurationManager.AppSettings["activeMqAddress"];
 		private readonly int _threadSleepTime = System.Convert.ToInt32(ConfigurationManager.AppSettings["threadSleepTime"]);
 
@@ -20,7 +20,7 @@ namespace IXREMEX.MachineLearning.Core.DecisionTreeManagers
 		{
 			_decisionTreeCreator = decisionTreeCreator;
 			_decisionTreeInputProcessor = decisionTreeInputProcessor;
-			_registrator = new QuereRegistrator(_activeMqAddress);
+			_registrator = new QueueRegistrator(_activeMqAddress);
 			Active = true;
 		}
 

@@ -6,20 +6,20 @@ namespace IXREMEX.ManagementService.Core.QueueManagers
     public class QueueManager : IDisposable
     {
         private readonly string _activeMqAddress = ConfigurationManager.AppSettings["activeMqAddress"];
-        private readonly QueueProducer _filterRegistratorProducer;
-        private readonly QuereRegistrator _registrator;
+        private readonly QueueProducer _decisionTreesProducer;
+        private readonly QueueRegistrator _registrator;
 
 
         public QueueManager()
         {
-            _registrator = new QuereRegistrator(_activeMqAddress);
+            _registrator = new QueueRegistrator(_activeMqAddress);
 
-            _filterRegistratorProducer = _registrator.CreateProducer("decisionTrees");
+            _decisionTreesProducer = _registrator.CreateProducer("decisionTrees");
         }
 
         public void MessageToClient(int serviceInstanceId)
         {
-            _filterRegistratorProducer.SendMessage(serviceInstanceId.ToString());
+            _decisionTreesProducer.SendMessage(serviceInstanceId.ToString());
         }
 
         public void Dispose()

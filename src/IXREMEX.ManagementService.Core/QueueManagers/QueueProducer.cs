@@ -14,13 +14,13 @@ namespace IXREMEX.ManagementService.Core.QueueManagers
 
         public void SendMessage(string data, string topicName = null)
         {
-            var quereMessage = _producer.CreateTextMessage(data);
+            var queueMessage = _producer.CreateTextMessage(data);
             if (topicName != null)
             {
-                quereMessage.Properties["topic"] = topicName;
+                queueMessage.Properties["topic"] = topicName;
             }
 
-            _producer.Send(quereMessage);
+            _producer.Send(queueMessage);
         }
 
         public void Dispose()

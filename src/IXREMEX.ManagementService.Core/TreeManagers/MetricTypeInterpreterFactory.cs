@@ -19,10 +19,10 @@ namespace IXREMEX.ManagementService.Core.TreeManagers
         public MetricTypeInterpreterFactory(ServiceRepository serviceRepository)
         {
             _serviceRepository = serviceRepository;
-            InitialzeInterpreterTypes();
+            InitializeInterpreterTypes();
         }
 
-        private void InitialzeInterpreterTypes()
+        private void InitializeInterpreterTypes()
         {
             foreach (var type in typeof(MetricTypeInterpreterFactory).Assembly.GetTypes())
             {

@@ -74,7 +74,7 @@ namespace IXREMEX.ManagementService.Core.TreeManagers
                 .GroupBy(x => x.LogLevelType, (key, g) => g
                     .OrderBy(e => e.Date)
                     .First())
-                .Cast<LogMetricDataSample>().ToList();
+                .ToList();
         }
     }
     public class ProcessAllSamplesResponse

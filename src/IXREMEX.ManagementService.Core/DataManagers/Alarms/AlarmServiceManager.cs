@@ -217,28 +217,19 @@ namespace IXREMEX.ManagementService.Core.DataManagers.Alarms
             //Deserialize tree data
             using (var memoryStream = new MemoryStream(lastDecisionTreeData.Data))
             {
-                var tree =
-                    (Accord.MachineLearning.DecisionTrees.DecisionTree)
-                        binaryFormatter.Deserialize(memoryStream);
-                treeData.Data = tree;
+                treeData.Data = (Accord.MachineLearning.DecisionTrees.DecisionTree)binaryFormatter.Deserialize(memoryStream);
             }
 
             //Deserialize codebook data
             using (var memoryStream = new MemoryStream(lastDecisionTreeData.Codification))
             {
-                var codebook =
-                    (Codification)
-                        binaryFormatter.Deserialize(memoryStream);
-                treeData.Codification = codebook;
+                treeData.Codification = (Codification)binaryFormatter.Deserialize(memoryStream);
             }
 
             //Deserialize metrics
             using (var memoryStream = new MemoryStream(lastDecisionTreeData.Metrics))
             {
-                var metrics =
-                    (Accord.MachineLearning.DecisionTrees.DecisionVariable[])
-                        binaryFormatter.Deserialize(memoryStream);
-                treeData.Metrics = metrics;
+                treeData.Metrics = (Accord.MachineLearning.DecisionTrees.DecisionVariable[])binaryFormatter.Deserialize(memoryStream);
             }
 
             treeData.TreeConfiguration = _serviceRepository.GetTreeConfiguration(lastDecisionTreeData.TreeConfiguration.Id);

@@ -44,14 +44,13 @@ namespace IXREMEX.ManagementService.Core.TreeManagers.Interpreters.Custom
 
             return new ProcessMetricSamplesResponse
             {
-                MetricSampleValues = entities.Select(x=>(double)((int)x.Date.DayOfWeek)).ToArray(),
+                MetricSampleValues = entities.Select(x=>(double)x.Date.DayOfWeek).ToArray(),
             };
         }
 
         public override double PrepareEvaluateTreeData(List<MetricDataSample> measuredData)
         {
-            var metricData = measuredData[0];
-            return (int)metricData.Date.DayOfWeek;
+            return (int)measuredData[0].Date.DayOfWeek;
        }
     }
 }

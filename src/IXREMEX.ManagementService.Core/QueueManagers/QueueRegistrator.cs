@@ -5,12 +5,12 @@ using Apache.NMS.ActiveMQ.Commands;
 
 namespace IXREMEX.ManagementService.Core.QueueManagers
 {
-    public class QuereRegistrator: IDisposable
+    public class QueueRegistrator: IDisposable
     {
         private readonly IConnection _connection;
         private readonly ISession _session;
 
-        public QuereRegistrator(string activeMqUri)
+        public QueueRegistrator(string activeMqUri)
         {
             var factory = new ConnectionFactory(activeMqUri);
             _connection = factory.CreateConnection();
